@@ -491,7 +491,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
     public delegate bool checkDataValidity(byte[] data);
 
-    public enum CMD_BYTE
+    public enum ALVIRIO_CMD
     {
         /// <summary>
         /// Values are the standard ASCII control codes, such as ESC 0x1B and GS 0x1D. SP is the

@@ -4,11 +4,8 @@ using System.Drawing.Imaging;
 using System.IO;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
-using mobileprinter.Logo;
 using mobileprinter.Mobileprinter;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Utility;
-using mobileprinter.Mobileprinter.Communication.TransportClientImpl;
-using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ManagerImpl;
 
 
 namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter
@@ -255,14 +252,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     {
                         // Scales from 1 to 8 times are valid; anything outside that set that isn't
                         // CURRENT fails with ERR_PARAM.
-                        if ((verticalScale != CharacterScale.CHAR_SCALE_1TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_2TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_3TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_4TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_5TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_6TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_7TIMES)
-                            && (verticalScale != CharacterScale.CHAR_SCALE_8TIMES))
+                        if ((verticalScale != CharacterScale.CHAR_SCALE_X1)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X2)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X3)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X4)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X5)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X6)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X7)
+                            && (verticalScale != CharacterScale.CHAR_SCALE_X8))
                         {
                             string a = "verticalScale is invalid: " + verticalScale;
                             Logging.e(TAG, clientAddress, a);
@@ -273,14 +270,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                     if (horizontalScale != CharacterScale.CHAR_SCALE_CURRENT)
                     {
-                        if ((horizontalScale != CharacterScale.CHAR_SCALE_1TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_2TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_3TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_4TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_5TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_6TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_7TIMES)
-                            && (horizontalScale != CharacterScale.CHAR_SCALE_8TIMES))
+                        if ((horizontalScale != CharacterScale.CHAR_SCALE_X1)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X2)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X3)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X4)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X5)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X6)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X7)
+                            && (horizontalScale != CharacterScale.CHAR_SCALE_X8))
                         {
                             string a = "horizontalScale is invalid: " + horizontalScale;
                             Logging.e(TAG, clientAddress, a);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Sockets;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Connection;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Connection.Util;
-using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Protocol;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Transfer;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Utility;
 using mobileprinter.Mobileprinter;
@@ -855,7 +854,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             }
         }
 
-        private void write(byte[] binary, int offset, int timeout, Boolean immediately, Boolean stopIfResetting)
+        private void _write(byte[] binary, int offset, int timeout, Boolean immediately, Boolean stopIfResetting)
         {
             Logging.i(TAG, clientAddress, "write() start --------------------");
 

@@ -91,11 +91,11 @@ namespace LanroVex
                 // Valid only while the list box rows match discoveredPrinterList one to one, which
                 // holds only when the list was filled for LAN or Bluetooth.
                 DiscoveredPrinter dp = (DiscoveredPrinter)discoveredPrinterList[this.lsbDevices.SelectedIndex];
-                if (currentInterface == PrinterInterface.NORMAL_LAN)
+                if (currentInterface == PrinterInterface.PRN_IF_TCP)
                 {
                     return dp.GetIpAddress();
                 }
-                else if (currentInterface == PrinterInterface.BLUETOOTH)
+                else if (currentInterface == PrinterInterface.PRN_IF_BT)
                 {
                     return dp.GetBluetoothAddress();
                 }
@@ -233,11 +233,11 @@ namespace LanroVex
 
 			foreach (DiscoveredPrinter printer in discoveredPrinterList)
 			{
-				if (currentInterface == PrinterInterface.NORMAL_LAN)
+				if (currentInterface == PrinterInterface.PRN_IF_TCP)
 				{
 					this.lsbDevices.Items.Add(printer.GetPrinterModel() + "(" + printer.GetIpAddress() + ")");
 				}
-				else if (currentInterface == PrinterInterface.BLUETOOTH)
+				else if (currentInterface == PrinterInterface.PRN_IF_BT)
 				{
 					this.lsbDevices.Items.Add(printer.GetPrinterModel() + "(" + printer.GetBluetoothAddress() + ")");
 				}

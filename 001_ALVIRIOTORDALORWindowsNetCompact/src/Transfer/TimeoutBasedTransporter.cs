@@ -77,7 +77,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             PrinterStatus status = getCurrentPrinterStatus();
             // Going offline while the status also reports the offline error restarts the idle
             // clock. The base class is notified either way.
-            if ((OnlineState.OFFLINE == online) && status.GetErrOffline())
+            if ((OnlineState.TIMEOUT == online) && status.GetErrOffline())
             {
                 updateLastActiveTime();
             }

@@ -57,7 +57,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// </summary>
         public static void setupLogFile()
         {
-            String s = Assembly.GetExecutingAssembly().GetName().CodeBase;
+            String s = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
             _currentDirectory = Path.GetDirectoryName(s);
             _logFileFullPath = _currentDirectory + "\\" + DefaultFileName + ".0";
 
