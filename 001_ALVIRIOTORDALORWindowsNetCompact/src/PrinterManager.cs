@@ -839,6 +839,60 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         }
 
         /// <summary>
+        /// Print text in the selected character set and international character set.
+        /// </summary>
+        /// <param name="text">Text to print.</param>
+        public void PrintText(string text)
+        {
+            try
+            {
+                Logging.i(TAG, clientAddress, "printText() start --------------------");
+
+                assertConnection(CHECK_ALL);
+
+                checkNullOrEmpty(text, ErrorCode.ERR_PARAM, "text is empty!");
+
+                byte[] encoded;
+                try
+                {
+                    // Characters that the code page lacks fail the call instead of printing as '?'.
+                    encoded = System.Text.Encoding.GetEncoding(new _CharacterSet(codePage).getCodePage(),
+                        System.Text.EncoderFallback.ExceptionFallback,
+                        System.Text.DecoderFallback.ExceptionFallback).GetBytes(text);
+                }
+                catch (Exception e)
+                {
+                    string message = "Failed to encode text: " + e.Message;
+                    Logging.e(TAG, clientAddress, message + getClassLine(e));
+                    throw new PrinterException(ErrorCode.ERR_ENCODE_FAILED, message);
+                }
+
+                if (encoded.Length > TEXT_BYTES_MAX)
+                {
+                    string message = "text size is larger than " + TEXT_BYTES_MAX;
+                    Logging.e(TAG, clientAddress, message);
+                    throw new PrinterException(ErrorCode.ERR_OVER_MAX_DATA_SIZE, message);
+                }
+
+                byte[] sendData = mPrinter.createPrintTextCmd(codePage, internationalCharacter, encoded,
+                    transporter, clientAddress, DEBUG_DISP_SIZE);
+
+                write(sendData, 0, mWriteTimeout, false);
+                Logging.i(TAG, clientAddress, "-------------------- printText() finished.");
+            }
+            catch (PrinterException e)
+            {
+                Logging.e(TAG, "PrintText(), ", "PrinterException :" + e.ToString());
+                throw;
+            }
+            catch (Exception e)
+            {
+                Logging.e(TAG, "PrintText(), ", "Exception :" + e.ToString());
+                throw new PrinterException(ErrorCode.ERR_ACCESS, e.Message);
+            }
+        }
+
+        /// <summary>
         /// Internal writes pass stopIfResetting as false, unlike the public Write, which passes
         /// true.
         /// </summary>

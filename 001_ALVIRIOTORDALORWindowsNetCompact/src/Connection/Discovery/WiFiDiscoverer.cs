@@ -49,6 +49,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
 		private string NO_ADDRESS = "";
 
+		/// <summary>
+		/// Environment variable naming the address the discovery request goes to.
+		/// </summary>
+		public const String DISCOVERY_ADDRESS_SETTING = "ALVIRIO_DISCOVERY_ADDRESS";
+
 
 		private class PrinterDiscoveryEventArgs : EventArgs
 		{
@@ -465,11 +470,18 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 		private List<IPAddress> getBroadcastAdressList()
 		{
 			List<IPAddress> list = new List<IPAddress>();
+			// The setting, when given, is the one address the request goes to (127.0.0.1 for a
+			// printer on this machine).
+			String address = Environment.GetEnvironmentVariable(DISCOVERY_ADDRESS_SETTING);
+			if (!String.IsNullOrEmpty(address))
+			{
+				list.Add(IPAddress.Parse(address));
+			}
             
             // BroadCast用のIPアドレスがとれていない問題が修正されるまでブロードキャストをnew
             if (list.Count == 0)
             {
-                // The list is always empty here, so the only target is 255.255.255.255.
+                // Without the setting the only target is 255.255.255.255.
                 list.Add(IPAddress.Broadcast);
             }
 			return list;
