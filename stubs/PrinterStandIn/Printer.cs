@@ -96,6 +96,11 @@ namespace PrinterStandIn
         }
 
         /// <summary>
+        /// Data links accepted since the start.
+        /// </summary>
+        public int Connections { get; private set; }
+
+        /// <summary>
         /// Every byte received on the data links so far.
         /// </summary>
         public byte[] Received()
@@ -158,7 +163,7 @@ namespace PrinterStandIn
                 try { client = dataListener.AcceptTcpClient(); }
                 catch (Exception) { return; }
                 Link link = new Link(this, client);
-                lock (sync) { links.Add(link); }
+                lock (sync) { links.Add(link); Connections++; }
                 // Auto status is on from the start, so the host hears the state at once.
                 link.Send(StatusBlock());
                 Run(link.Serve);
