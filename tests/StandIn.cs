@@ -66,6 +66,22 @@ namespace ALVIRIOTORDALOR.Tests
             return printer.Received().Skip(mark).ToArray();
         }
 
+        /// <summary>
+        /// What reached the stand-in from the call, once its stream has settled.
+        /// </summary>
+        public static byte[] Sent(Action call)
+        {
+            int mark = printer.Received().Length;
+            call();
+            int last = -1;
+            for (int i = 0; i < 50 && printer.Received().Length != last; i++)
+            {
+                last = printer.Received().Length;
+                Thread.Sleep(150);
+            }
+            return ReceivedSince(mark);
+        }
+
         public static bool Contains(byte[] data, params byte[] part)
         {
             for (int i = 0; i + part.Length <= data.Length; i++)

@@ -198,6 +198,9 @@ namespace ALVIRIOTORDALOR.Tests
                 byte[] expected = { 0x1B, 0x74, 0, 0x1B, 0x52, 1, 0x1C, 0x43, 0, 0x1C, 0x2E, 0x43, 0x61, 0x66, 0x82, 0x0A };
                 Assert.True(StandIn.WaitFor(() => StandIn.ReceivedSince(mark).SequenceEqual(expected)));
 
+                manager.SelectCharacterSet(CharacterSet.CODEPAGE_1252);
+                Assert.True(StandIn.Contains(StandIn.Sent(() => manager.PrintText("\u00e9")), 0x1B, 0x74, 16, 0x1B, 0x52, 1, 0x1C, 0x43, 0, 0x1C, 0x2E, 0xE9));
+
                 StandIn.Fails(ErrorCode.ERR_PARAM, () => manager.PrintText(""));
                 StandIn.Fails(ErrorCode.ERR_ENCODE_FAILED, () => manager.PrintText("\u65e5\u672c"));
                 StandIn.Fails(ErrorCode.ERR_OVER_MAX_DATA_SIZE, () => manager.PrintText(new string('a', 16385)));

@@ -25,7 +25,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         private String CODEPAGE_865 = "IBM865";
         private String CODEPAGE_857 = "ibm857";
         private String CODEPAGE_737 = "ibm737";
-        private String CODEPAGE_1252 = "utf-8";
+        private String CODEPAGE_1252 = "windows-1252";
         private String CODEPAGE_866 = "cp866";
         private String CODEPAGE_852 = "ibm852";
         private String CODEPAGE_858 = "IBM00858";
