@@ -7,11 +7,12 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 {
     /// <summary>
     /// The printer's USB port, reached through its device path, opened for reading and writing.
-    /// Results are 0 or an error code: 2 not found, 5 access denied, 1167 device gone.
+    /// Results are 0 or an error code: 2 not found, 5 access denied, 1460 timeout, 1167 device gone.
     /// </summary>
     public class PortLPT
     {
         public const int ERROR_DEVICE_NOT_CONNECTED = 1167;
+        public const int ERROR_TIMEOUT = 1460;
         private const int READ_WAIT_MILLIS = 500;
 
         private FileStream stream;
@@ -104,7 +105,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             }
             if (timeout != Timeout.Infinite && PrinterManager.CurrentTimeMillis() - startTime > timeout)
             {
-                return BaseController.SEND_TCP_BUFFER_SIZE;
+                return ERROR_TIMEOUT;
             }
             try
             {
