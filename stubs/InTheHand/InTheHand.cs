@@ -144,7 +144,7 @@ namespace InTheHand.Net.Sockets
 
         public void Connect(BluetoothAddress address, Guid service)
         {
-            BluetoothDeviceInfo target = ReadDevices().Find(d => d.DeviceAddress.Equals(address));
+            BluetoothDeviceInfo target = BluetoothDeviceInfo.ReadDevices().Find(d => d.DeviceAddress.Equals(address));
             if (target == null)
             {
                 throw new SocketException((int)SocketError.HostNotFound);
@@ -153,11 +153,6 @@ namespace InTheHand.Net.Sockets
             TcpClient client = new TcpClient();
             client.Connect(hostPort[0], int.Parse(hostPort[1]));
             tcp = client;
-        }
-
-        private static List<BluetoothDeviceInfo> ReadDevices()
-        {
-            return BluetoothDeviceInfo.ReadDevices();
         }
 
         public NetworkStream GetStream()
@@ -178,7 +173,7 @@ namespace InTheHand.Net.Sockets
             ThreadPool.QueueUserWorkItem(delegate
             {
                 Thread.Sleep(500);
-                List<BluetoothDeviceInfo> devices = ReadDevices();
+                List<BluetoothDeviceInfo> devices = BluetoothDeviceInfo.ReadDevices();
                 if (devices.Count > maxDevices)
                 {
                     devices.RemoveRange(maxDevices, devices.Count - maxDevices);
