@@ -108,9 +108,9 @@ namespace PrinterStandIn
             lock (received) { return received.ToArray(); }
         }
 
-        public void SetPaperOut(bool value) { lock (sync) { paperOut = value; } StatusChanged(); }
-        public void SetCoverOpen(bool value) { lock (sync) { coverOpen = value; } StatusChanged(); }
-        public void SetBatteryLow(bool value) { lock (sync) { batteryLow = value; } StatusChanged(); }
+        public void SetPaperOut(bool value) { Change(() => paperOut = value); }
+        public void SetCoverOpen(bool value) { Change(() => coverOpen = value); }
+        public void SetBatteryLow(bool value) { Change(() => batteryLow = value); }
 
         /// <summary>
         /// Closes every data link, as a restart does.
@@ -144,9 +144,19 @@ namespace PrinterStandIn
             }
         }
 
-        private void StatusChanged()
+        /// <summary>
+        /// Applies a state change and, when the status block changed, sends it on every link
+        /// whose auto status is on.
+        /// </summary>
+        private void Change(Action change)
         {
+            byte[] before = StatusBlock();
+            lock (sync) { change(); }
             byte[] block = StatusBlock();
+            if (block.SequenceEqual(before))
+            {
+                return;
+            }
             List<Link> all;
             lock (sync) { all = links.Where(l => l.AutoStatus != 0).ToList(); }
             foreach (Link link in all)
