@@ -96,6 +96,8 @@ namespace ALVIRIOTORDALOR.Tests
                     {
                         StandIn.Fails(ErrorCode.ERR_UNSUPPORTED_METHOD,
                             () => manager.SelectPageMode(0, 0, 100, 100, Direction.DIRECTION_LEFT_TO_RIGHT));
+                        Assert.Empty(StandIn.Sent(() => StandIn.Fails(ErrorCode.ERR_PARAM,
+                            () => manager.SetStandardModeBarcodeDirection(Rotate.ROTATE_180))));
                     }
                 }
                 finally

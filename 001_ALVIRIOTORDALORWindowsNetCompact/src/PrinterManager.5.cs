@@ -68,6 +68,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         private void checkRangeRotate_BC(Rotate rotate)
         {
             checkMember(rotate, "rotate is invalid: ");
+            if (!mPrinter.BARCODE_ROTATE_CAPABILITY && rotate != Rotate.ROTATE_CURRENT && rotate != Rotate.ROTATE_NONE)
+            {
+                Logging.e(TAG, clientAddress, "rotate is invalid: " + rotate);
+                throw new PrinterException(ErrorCode.ERR_PARAM, "rotate is invalid: " + rotate);
+            }
         }
 
         private void checkMember<T>(T value, string message)
