@@ -141,6 +141,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 					{
 						IPEndPoint remoteEP = new IPEndPoint(_broadcastIPAddress, 26100);
 						socket = new Socket(remoteEP.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+						socket.EnableBroadcast = true;
 						// With retry 0 or less, nothing is sent and the socket just closes. A
 						// short send ends all remaining rounds.
 						for (int i = 0; i < _retry; i++)
