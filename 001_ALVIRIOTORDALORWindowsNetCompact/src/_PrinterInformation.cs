@@ -20,7 +20,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
         /// <summary>
         /// NV memory items: GS ( L 2 0 48 fn, the key code list GS ( L 4 0 48 64 'K' 'C'.
-        /// Maintenance counters: GS g 2 0 n. The ID and font texts: GS I n.
+        /// Maintenance counters: GS g 2 0 nL nH. The ID and font texts: GS I n.
         /// </summary>
         public byte[] getCommand()
         {
@@ -40,7 +40,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             if (item >= 100 && item < 200)
             {
                 // 100 to 105 ask for counters 20 to 25.
-                return new byte[] { GS, (byte)'g', 2, 0, (byte)(item - 80) };
+                return new byte[] { GS, (byte)'g', (byte)'2', 0, (byte)(item - 80), 0 };
             }
             // 50 to 59 ask for IDs 65 to 74, 301 to 306 for 97 to 102, 351 to 356 for 113 to 118.
             int id = (item < 100) ? item + 15 : (item < 350) ? item - 204 : item - 238;

@@ -390,9 +390,9 @@ namespace PrinterStandIn
                         Send(Reply(0x5F, printer.Identify(pending[2])));
                         return 3;
                     case 'g':
-                        if (pending.Count < 5) return 0;
-                        if (pending[2] == 2) Send(Reply(0x5F, printer.Counter(pending[4])));
-                        return 5;
+                        if (pending.Count < 6) return 0;
+                        if (pending[2] == '2') Send(Reply(0x5F, printer.Counter(pending[4] + pending[5] * 256)));
+                        return 6;
                     case '(':
                         return WithLength(5, pending.Count < 5 ? -1 : pending[3] + pending[4] * 256, HandleParenthesis);
                     case '8':
@@ -504,7 +504,7 @@ namespace PrinterStandIn
             }
         }
 
-        private string Counter(byte n)
+        private string Counter(int n)
         {
             lock (sync)
             {
