@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter;
+using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Connection.Util;
 using PrinterStandIn;
 using Xunit;
 
@@ -162,6 +163,16 @@ namespace ALVIRIOTORDALOR.Tests
                 manager.Close();
             }
             Assert.False(manager.IsOpened);
+
+            // A reconnect of an open port, and another after it, opens the port again each time.
+            string fifo = Path.Combine(folder, "fifo");
+            Process.Start("mkfifo", fifo).WaitForExit();
+            UsbController controller = new UsbController(fifo, PrinterModel.PRN_MODEL_MP_B30, 1024);
+            Assert.True(controller.reconnect());
+            Assert.True(controller.reconnect());
+            controller.write(Encoding.ASCII.GetBytes("again\n"), false);
+            controller.close();
+            Assert.False(controller.isConnected());
         }
 
         [Fact]

@@ -248,8 +248,6 @@ public class UsbController : BaseController
     public override bool reconnect()
     {
         Logging.i(TAG, this.getAddress(), "USB reconnection is started ---------------------");
-        // Close is called through m_Port without a null check, so reconnect expects an existing
-        // port.
         this.close();
         if (this.m_Port != null)
         {
@@ -282,7 +280,13 @@ public class UsbController : BaseController
     public override void close()
     {
         Logging.i(TAG, this.getAddress(), "Close USB controller.");
-        this.m_Port.Close();
+        // A closed controller may be opened again, so the flag is cleared with the port.
+        if (this.m_Port != null)
+        {
+            this.m_Port.Close();
+        }
+
+        this.m_Open = false;
     }
 
     /// <summary>
