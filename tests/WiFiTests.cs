@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -30,6 +31,9 @@ namespace ALVIRIOTORDALOR.Tests
             Assert.Equal("127.0.0.1", found.GetIpAddress());
             Assert.Equal("00:11:22:33:44:AA", found.GetMacAddress());
             Assert.Equal("A000000001", found.GetSerialNumber());
+            // Equal printers hash alike, so a set holds one of them.
+            Assert.Contains(found, new HashSet<DiscoveredPrinter>
+                { new DiscoveredPrinter("MP-A40", PrinterInterface.PRN_IF_TCP, "127.0.0.1", "00:11:22:33:44:AA", "A000000001") });
         }
 
         [Fact]

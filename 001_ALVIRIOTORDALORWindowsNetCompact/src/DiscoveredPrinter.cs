@@ -161,7 +161,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return hashCode();
         }
 
         /// <summary>
