@@ -34,6 +34,18 @@ namespace ALVIRIOTORDALOR.Tests
             // Equal printers hash alike, so a set holds one of them.
             Assert.Contains(found, new HashSet<DiscoveredPrinter>
                 { new DiscoveredPrinter("MP-A40", PrinterInterface.PRN_IF_TCP, "127.0.0.1", "00:11:22:33:44:AA", "A000000001") });
+
+            // A second run where the printer no longer answers finds nothing.
+            WiFiDiscoverer again = new WiFiDiscoverer(PrinterModel.PRN_MODEL_MP_A40, recorder, 1, 3);
+            recorder.Finished.Reset();
+            again.StartDiscovery();
+            Assert.True(recorder.Finished.WaitOne(10000));
+            Assert.Single(again.GetDiscoveredPrinter());
+            Environment.SetEnvironmentVariable(WiFiDiscoverer.DISCOVERY_ADDRESS_SETTING, "127.0.0.3");
+            recorder.Finished.Reset();
+            again.StartDiscovery();
+            Assert.True(recorder.Finished.WaitOne(10000));
+            Assert.Empty(again.GetDiscoveredPrinter());
         }
 
         [Fact]

@@ -426,6 +426,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 			Logging.i(WiFiDiscoverer.TAG, NO_ADDRESS, "Start wireless discovery by UDP discovery packet.");
 
 			_isDiscovering = true;
+			// Each run reports only the printers that answer it.
+			_discoveredPrinterList.Clear();
 
 			PrinterDiscoveryEventHandler printerDiscoveryMethod = new PrinterDiscoveryEventHandler(onDiscovery);
 			List<IPAddress> broadcastIPaddressList = getBroadcastAdressList();
