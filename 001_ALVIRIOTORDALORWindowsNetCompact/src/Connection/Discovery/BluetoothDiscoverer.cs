@@ -151,9 +151,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             }
             catch (Exception ex)
             {
-                // Failures here are only logged. The flag stays true and the handler gets no
-                // callback.
+                // A run that could not start ends as cancelled, as a failed Wi-Fi run does.
                 Logging.w(TAG, "", "Bluetooth discovery is running. Stop it and restart." + ex);
+                _isDiscovering = false;
+                if (_discoveryHandler != null)
+                    _discoveryHandler.DiscoveryCanceled();
             }
         }
 
