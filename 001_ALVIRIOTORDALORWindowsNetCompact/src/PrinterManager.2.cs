@@ -226,13 +226,12 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                         nextArray = removeRespContinue(nextArray);
 
-                        // Join the blocks: the last byte of the collected data and the first and
-                        // last bytes of the new block are dropped. With 6 bytes collected and a
-                        // 5-byte block after removeRespContinue, the result is 6 + 5 - 2 = 9
-                        // bytes.
+                        // Join the blocks: the last byte of the collected data and the first byte
+                        // of the new block are dropped. With 6 bytes collected and a 5-byte block
+                        // after removeRespContinue, the result is 6 + 5 - 2 = 9 bytes.
                         recvRawBuff = new byte[tmpArray.Length + nextArray.Length - 2];
                         Array.Copy(tmpArray, 0, recvRawBuff, 0, tmpArray.Length - 1);
-                        Array.Copy(nextArray, 1, recvRawBuff, tmpArray.Length - 1, nextArray.Length - 2);
+                        Array.Copy(nextArray, 1, recvRawBuff, tmpArray.Length - 1, nextArray.Length - 1);
                     }
                     catch (Exception)
                     {
