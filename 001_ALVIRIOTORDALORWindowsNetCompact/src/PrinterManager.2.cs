@@ -250,14 +250,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
                 else
                 {
-                    // This path only logs. The partial data read so far is still returned to the
-                    // caller.
+                    // The partial data read so far is not returned: the caller gets the error.
                     string err_msg = "Fail to get PrinterInformation and Canceled!";
                     Logging.e(TAG, clientAddress, err_msg);
 
                     byte[] byteArray4Cancel = new byte[] { 24 };
 
                     write(byteArray4Cancel, 0, mWriteTimeout, true);
+                    throw new PrinterException(ErrorCode.ERR_ACCESS, err_msg);
                 }
                 recvRawBuff = Arrays.copyOfRange(recvRawBuff, 0, recvRawBuff.Length);
             }
