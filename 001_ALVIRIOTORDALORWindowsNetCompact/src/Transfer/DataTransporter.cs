@@ -150,10 +150,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     // The whole buffered batch is copied out and the buffer cleared before
                     // sending, so a failed send loses the batch. It returns false on IOException
                     // and throws other errors.
-                    byte[] sendData = new byte[write_buffer_pointer];
+                    byte[] sendData;
 
-                    lock (writeBuffer)
+                    lock (syncObject)
                     {
+                        sendData = new byte[write_buffer_pointer];
                         Array.Copy(writeBuffer, sendData, write_buffer_pointer);
 
                         write_buffer_pointer = 0;
@@ -243,17 +244,20 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         {
             try
             {
-                int lastIndex = write_buffer_pointer + data.Length;
-
-                if (lastIndex > writeBufferSize)
+                lock (syncObject)
                 {
-                    String error = "No buffer space for new data! Max buffer size = " + writeBufferSize + "bytes, Current data size = " + lastIndex + "bytes";
-                    throw new PrinterException(ErrorCode.ERR_OVER_MAX_DATA_SIZE, error);
+                    int lastIndex = write_buffer_pointer + data.Length;
+
+                    if (lastIndex > writeBufferSize)
+                    {
+                        String error = "No buffer space for new data! Max buffer size = " + writeBufferSize + "bytes, Current data size = " + lastIndex + "bytes";
+                        throw new PrinterException(ErrorCode.ERR_OVER_MAX_DATA_SIZE, error);
+                    }
+
+
+                    Buffer.BlockCopy(data, 0, writeBuffer, write_buffer_pointer, data.Length);
+                    write_buffer_pointer += data.Length;
                 }
-
-
-                Buffer.BlockCopy(data, 0, writeBuffer, write_buffer_pointer, data.Length);
-                write_buffer_pointer += data.Length;
 
 
                 if (Logging.getupLogLevel() >= 3)
