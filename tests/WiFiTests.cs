@@ -235,8 +235,12 @@ namespace ALVIRIOTORDALOR.Tests
             try
             {
                 int connections = printer.Connections;
+                // Replies beyond the ring's 4096 bytes fill it; the reset empties it.
+                manager.Write(Enumerable.Repeat(new byte[] { 0x12, 0x71, 0x41 }, 4200).SelectMany(b => b).ToArray(), 0);
+                Assert.True(StandIn.WaitFor(() => manager.GetReadSize() == 4096));
 
                 manager.Reset();
+                Assert.True(manager.GetReadSize() < 4096);
 
                 Assert.True(StandIn.WaitFor(() => printer.Connections == connections + 1));
                 Assert.True(StandIn.WaitFor(() => !manager.GetStatus().GetErrOffline()));

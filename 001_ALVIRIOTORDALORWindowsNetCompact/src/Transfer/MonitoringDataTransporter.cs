@@ -385,8 +385,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             {
                 read_buffer_read_pointer = 0;
                 read_buffer_write_pointer = 0;
-                // catchUpWithReadPointer is not cleared here, so a full flag set before survives
-                // the clear.
+                // The full flag goes too, so the emptied ring reads as empty.
+                catchUpWithReadPointer = false;
                 Array.Clear(bufferRing, 0, bufferRing.Length);
             }
         }
