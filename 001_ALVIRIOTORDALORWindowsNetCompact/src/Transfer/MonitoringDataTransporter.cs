@@ -63,6 +63,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             {
                 // Always update status
                 printerStatus = updated;
+                // Read once: an unregister on another thread may clear the field meanwhile.
+                StatusCallbackHandler listener = statusUpdateListener;
 
                 // If server connected, notify status
                 if (isCallbackStarted && updated != null)
@@ -73,19 +75,20 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     if (notifiedPrinterStatus == null)
                     { // Initial callback will be executed by registering callback handler.
                         notifiedPrinterStatus = updated;
-                        // This first call does not check statusUpdateListener for null. It relies
-                        // on isCallbackStarted being set only after a listener is stored.
-                        statusUpdateListener.StatusChanged(notifiedPrinterStatus);
+                        if (listener != null)
+                        {
+                            listener.StatusChanged(notifiedPrinterStatus);
+                        }
                     }
                     else if (!updated.Equals(notifiedPrinterStatus))
                     { // Only if status is changed, notify the status
                         Logging.i(TAG, getClientAddress(), "Status has been changed. Notify update status.");
                         notifiedPrinterStatus = updated;
                       
-                        if (statusUpdateListener  != null)
+                        if (listener != null)
                         {
                             Logging.i(TAG, "", "Status Changed.");
-                            statusUpdateListener.StatusChanged(notifiedPrinterStatus);
+                            listener.StatusChanged(notifiedPrinterStatus);
                         }
                     }
                 }
@@ -218,8 +221,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
             }
 
-            // The caller stores this value into read_buffer_write_pointer again, which matches
-            // what was already set above.
+            // read_buffer_write_pointer already holds this value; the caller does not store it
+            // again outside the lock.
             return offset;
         }
 
@@ -230,8 +233,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         
         public override byte[] copyFromRingAndUpdatePointer(int length)
         {
-            // The read pointer is captured before the lock is taken inside copyFromRing.
-            return copyFromRing(read_buffer_read_pointer, length, true);
+            // The read pointer is taken under the same lock that copyFromRing holds.
+            lock (syncObject)
+            {
+                return copyFromRing(read_buffer_read_pointer, length, true);
+            }
         }
         public override int getReadSize()
         {
@@ -364,6 +370,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     cancelReset();
                     Logging.e(TAG, getClientAddress(), "Failed to receive reset response! " + e);
                     throw new TimeoutException("Failed to receive reset response! " + e);
+                }
+                else
+                {
+                    cancelReset();
+                    throw;
                 }
 
             }
@@ -551,7 +562,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                                         Thread.Sleep(100);
                                     }
 
-                                    transporter.read_buffer_write_pointer = transporter.copyToRingAndUpdatePointer(buf, readsize,
+                                    transporter.copyToRingAndUpdatePointer(buf, readsize,
                                             transporter.read_buffer_write_pointer);
                                 }
                                 flushStringBuilder(builder);
