@@ -127,10 +127,10 @@ namespace ALVIRIOTORDALOR.Tests
                 ModuleWidthBarcode.MODULE_WIDTH_BARCODE_3, 50, HriPositionBarcode.HRI_BARCODE_NONE, NwRatioBarcode.NWRATIO_BARCODE_1TO3));
             Assert.Equal(new byte[] { 0x1D, 0x6B, 0x48, 7, 10, 11, 36, 1, 46, 10, 39 }, code93.Skip(15));
 
-            // Code 128 goes out through its table: start B (104) then A, B, C in set B.
+            // Code 128 goes out through its table: start B (104), then A, B, C in set B, then stop (106).
             byte[] code128 = StandIn.Sent(() => manager.PrintBarcode(TypeBarcode.TYPE_BARCODE_CODE128, "{BABC",
                 ModuleWidthBarcode.MODULE_WIDTH_BARCODE_2, 0, HriPositionBarcode.HRI_BARCODE_NONE, NwRatioBarcode.NWRATIO_BARCODE_1TO2));
-            Assert.True(StandIn.Contains(code128, 0x1D, 0x6B, 0x49, 5, 104, 33, 34, 35));
+            Assert.True(StandIn.Contains(code128, 0x1D, 0x6B, 0x49, 5, 104, 33, 34, 35, 106));
 
             string[] valid = { "01234567890", "01234567890", "490123456789", "4901234", "CODE39", "1234", "A123A", "{B128",
                 "CODE93", "49012345678912", "49012345678912345", "0123456789012", "0123456789012", "0123456789012", "(01)12" };

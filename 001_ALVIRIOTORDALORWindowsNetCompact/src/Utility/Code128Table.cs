@@ -1038,7 +1038,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// Converts raw command bytes into Code 128 symbol values. Brace escapes select the code
         /// set or insert a special symbol, and every other byte is looked up in the map of the
         /// current set. The input must begin with an escape that selects a set. For example, "{BAb"
-        /// gives 104, 33, 66, followed by the trailing 103. Any byte that cannot be encoded throws
+        /// gives 104, 33, 66, followed by the stop value 106. Any byte that cannot be encoded throws
         /// ArgumentException, and no partial result is returned.
         /// </summary>
         public static byte[] getEncodedCmd(byte[] raw)
@@ -1228,9 +1228,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
             }
 
-            // This value is appended after every encoded sequence, including one made only of
-            // escapes.
-            encoded.Add((Byte)103);
+            // The stop value is appended after every encoded sequence, including one made only
+            // of escapes.
+            encoded.Add((Byte)106);//STOP
             // The values are copied out of the ArrayList one by one, unboxing each from object to
             // Byte. Every entry added above is a Byte, so each cast succeeds.
             byte[] data = new byte[encoded.Count];
