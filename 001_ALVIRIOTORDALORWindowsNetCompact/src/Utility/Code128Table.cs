@@ -1047,6 +1047,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             // tables. Until an 'A', 'B' or 'C' escape runs, every mode test below fails, and every
             // data byte is rejected.
             Dictionary<Byte, Byte> mode = new Dictionary<byte, byte>();
+            bool shifted = false;
             ArrayList encoded = new ArrayList();
             // Null input, and input shorter than two bytes, are rejected before any scanning,
             // since the shortest valid input is a two-byte escape.
@@ -1072,11 +1073,12 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     switch (raw[i])
                     {
                         // SHIFT is only allowed while set A or set B is active. It does not change
-                        // the mode, so the bytes after it are still looked up in the current map.
+                        // the mode; only the next data byte is looked up in the other of the two.
                         case (Byte)'S':
                             if (mode == CodeAByteMap || mode == CodeBByteMap)
                             {
                                 encoded.Add((Byte)98);//SHIFT
+                                shifted = true;
                             }
                             else
                             {
@@ -1142,10 +1144,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                                 throw new ArgumentException("case (Byte)'C': Start code is already C");
                             }
                             break;
-                        // The test against null always passes, because mode is never null. FNC1 is
-                        // therefore added even before a set is selected.
+                        // FNC1 is accepted in any set, but not before a set is selected.
                         case (Byte)'1':
-                            if (mode != null)
+                            if (mode == CodeAByteMap || mode == CodeBByteMap || mode == CodeCByteMap)
                             {
                                 encoded.Add((Byte)102);//FNC1
                             }
@@ -1216,11 +1217,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         throw new ArgumentException("Invalid start code. first 2 Byte should be start code.");
                     }
 
-                    // The lookup uses the map of the current set. Bytes outside that set throw,
+                    // The lookup uses the map of the current set, or right after SHIFT the other of
+                    // sets A and B. Bytes outside that set throw,
                     // and so do digits above 99 in set C, with the offending byte shown in hex.
-                    if (mode != null && mode.ContainsKey(raw[i]))
+                    Dictionary<Byte, Byte> map = shifted ? (mode == CodeAByteMap ? CodeBByteMap : CodeAByteMap) : mode;
+                    shifted = false;
+                    if (map != null && map.ContainsKey(raw[i]))
                     {
-                        encoded.Add(mode[raw[i]]);
+                        encoded.Add(map[raw[i]]);
                     }
                     else { 
                         throw new ArgumentException(string.Format("No corresponding value: {0:x2}", raw[i]));
