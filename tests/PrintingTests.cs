@@ -183,6 +183,8 @@ namespace ALVIRIOTORDALOR.Tests
                     ModuleSize2Dcode.MODULE_SIZE_2DCODE_DEFAULT, code.Item3, code.Item4, 0, code.Item5)), Bytes("0123456789012")));
             }
 
+            // The types whose mode bounds the data set no bound of their own.
+            Assert.True(new _Type2Dcode(Type2Dcode.TYPE_2DCODE_QR_CODE, null).isSizeValid(5));
             StandIn.Fails(ErrorCode.ERR_INVALID_DATA, () => manager.Print2Dcode(Type2Dcode.TYPE_2DCODE_GS1_STACKED, "012345678901",
                 Mode2Dcode.MODE_2DCODE_NONE, ModuleSize2Dcode.MODULE_SIZE_2DCODE_DEFAULT, 0, 0, 0, ErrorCorrect2Dcode.ERR_CORRECTION_2DCODE_NONE));
             StandIn.Fails(ErrorCode.ERR_PARAM, () => manager.Print2Dcode(Type2Dcode.TYPE_2DCODE_QR_CODE, "hello", Mode2Dcode.MODE_2DCODE_QR_CODE_MODEL2,

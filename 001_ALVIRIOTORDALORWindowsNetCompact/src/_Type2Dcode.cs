@@ -397,11 +397,12 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
 
     /// <summary>
-    /// Both bounds are inclusive. Returns false when size falls outside [dataSizeMin, dataSizeMax].
+    /// Both bounds are inclusive. Returns false when size falls outside [dataSizeMin, dataSizeMax];
+    /// a bound of -1 sets no limit.
     /// </summary>
     public bool isSizeValid(int size)
     {
-        if (size < dataSizeMin || dataSizeMax < size)
+        if ((dataSizeMin != -1 && size < dataSizeMin) || (dataSizeMax != -1 && dataSizeMax < size))
         {
 		    return false;
         }
