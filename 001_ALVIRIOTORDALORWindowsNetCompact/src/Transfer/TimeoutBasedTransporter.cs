@@ -87,8 +87,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         protected override void _send(int size, int timeout, bool stopIfResetting)
         {
            // Sends are serialized so each timestamp follows its own send. Only a send that returns
-           // normally refreshes the time. An IOException leaves lastActiveTime unchanged and does
-           // not reach the caller.
+           // normally refreshes the time. An IOException leaves lastActiveTime unchanged and
+           // reaches the caller.
            lock(syncObject)
             {
                 try
@@ -98,6 +98,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
                 catch (System.IO.IOException)
                 {
+                    throw;
                 }
             }
         }
