@@ -153,9 +153,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         start = data.Length;
                     }
 
-                    // Checked only after a chunk completes, so a single blocking Send can run past
-                    // writeTimeout; the adapter's own user timeout is set first for that case.
-                    if (PrinterManager.CurrentTimeMillis() - currentTime > controller.writeTimeout)
+                    // Checked only after a chunk completes and while data remains, so a single
+                    // blocking Send can run past writeTimeout; the adapter's own user timeout is set
+                    // first for that case.
+                    if (start < data.Length && PrinterManager.CurrentTimeMillis() - currentTime > controller.writeTimeout)
                     {
                         string str = "Write timeout(" + controller.writeTimeout + ")! ";
                         Logging.e("", "", str);

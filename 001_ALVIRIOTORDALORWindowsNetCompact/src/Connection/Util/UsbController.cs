@@ -401,9 +401,9 @@ public class UsbController : BaseController
                     }
 
                     string timeoutMessage;
-                    // The timeout is checked only after a piece has been written, so a single
-                    // piece that blocks can run past it.
-                    if (PrinterManager.CurrentTimeMillis() - this.currentTime > this.controller.writeTimeout)
+                    // The timeout is checked only after a piece has been written and while data
+                    // remains, so a single piece that blocks can run past it.
+                    if (i < this.data.Length && PrinterManager.CurrentTimeMillis() - this.currentTime > this.controller.writeTimeout)
                     {
                         timeoutMessage = "Write timeout(" + this.controller.writeTimeout + ")! ";
                         Logging.e(string.Empty, string.Empty, timeoutMessage);
