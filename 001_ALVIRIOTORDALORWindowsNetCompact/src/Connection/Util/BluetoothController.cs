@@ -352,8 +352,8 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     }
 
                     // The timeout is measured from the start of the whole send, not per chunk, and
-                    // is checked only after a chunk has been written.
-                    if (PrinterManager.CurrentTimeMillis() - currentTime > controller.writeTimeout)
+                    // is checked only after a chunk has been written and while data remains.
+                    if (offset < data.Length && PrinterManager.CurrentTimeMillis() - currentTime > controller.writeTimeout)
                     {
                         String text;
                         text = "Write timeout(" + controller.writeTimeout + ")! ";
