@@ -239,9 +239,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 throw new PrinterException(ErrorCode.ERR_OVER_MAX_DATA_SIZE, msg);
             }
 
-            // Check whether file name extension exists.
+            // Check whether file name extension exists; a dot in a folder name does not count.
             int index;
-            if ((index = filePath.LastIndexOf(".")) < 0)
+            if ((index = filePath.LastIndexOf(".")) < filePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1)
             {
                 string msg = "Can not recognize file type!";
                 Logging.e(TAG, transporter.getClientAddress(), msg);
