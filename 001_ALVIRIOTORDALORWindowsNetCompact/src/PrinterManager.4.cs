@@ -32,7 +32,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         // Decoding the file can throw OutOfMemoryException for large or
                         // unsupported images, which the catch below turns into
                         // ERR_WORKAREA_NO_MEMORY.
-                        System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(filePath);
+                        using System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(filePath);
                         int width = bmp.Width;
                         int height = bmp.Height;
 
