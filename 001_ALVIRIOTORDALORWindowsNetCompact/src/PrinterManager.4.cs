@@ -534,12 +534,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         throw new PrinterException(ErrorCode.ERR_PARAM, mes);
                 }
 
-                // The selection is stored before the encoding check below. If code page 932 is
-                // unavailable, the method throws, but codePage already holds CODEPAGE_KATAKANA.
-                this.codePage = charSet;
-                Logging.i(TAG, clientAddress, "Select char set " + charSet);
-
-                if (codePage == CharacterSet.CODEPAGE_KATAKANA)
+                // The selection is stored after the encoding check below, so if code page 932 is
+                // unavailable the method throws and codePage keeps the set chosen before.
+                if (charSet == CharacterSet.CODEPAGE_KATAKANA)
                 {
                     try
                     {
@@ -553,6 +550,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         throw new PrinterException(ErrorCode.ERR_ENCODE_FAILED, e.Message);
                     }
                 }
+
+                this.codePage = charSet;
+                Logging.i(TAG, clientAddress, "Select char set " + charSet);
             }
             catch (PrinterException e)
             {
