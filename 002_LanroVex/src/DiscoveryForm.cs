@@ -75,7 +75,7 @@ namespace LanroVex
 
         ~DiscoveryForm()
         {
-            Dispose();
+            Dispose(false);
         }
 
         public string Address
@@ -127,6 +127,9 @@ namespace LanroVex
 
         private void startDiscover()// 开始发现打印机
         {
+            // Set on the UI thread before the worker starts, so a cancel pressed at once is seen.
+            this.bDiscovering = true;
+            this.bCancel = false;
             System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(StartDiscoveryPrinter));
             // A background thread does not keep the process alive once the UI exits.
             t.IsBackground = true;
@@ -169,11 +172,6 @@ namespace LanroVex
             // The short pause lets the calling UI code finish its label refresh before discovery
             // begins.
             System.Threading.Thread.Sleep(10);
-
-            this.bDiscovering = true;
-            // bCancel is reset here, on the worker thread, so a cancel pressed within the first 10
-            // ms is lost.
-            this.bCancel = false;
 
             try
             {
