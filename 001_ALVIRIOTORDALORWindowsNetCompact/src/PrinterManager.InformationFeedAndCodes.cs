@@ -289,7 +289,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                 // The count must fit in one byte, because the cast below sends it as a single
                 // byte.
-                checkRange(lines, 0, 255, "lines is invalid! lines: ");
+                checkRange(lines, PrinterBase.FEED_LINE_MIN, PrinterBase.FEED_LINE_MAX, "lines is invalid! lines: ");
                 Logging.i(TAG, clientAddress, "lines = " + lines);
 
                 byte[] sendData = mPrinter.createPaperFeedCmd((byte)lines);
@@ -319,7 +319,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                 // Allowed range is -48 to 8192. Positive values feed forward. Zero and negative
                 // values go to the reverse feed command.
-                checkRange(dotlines, -48, 8192, "dotlines is invalid! dotlines: ");
+                checkRange(dotlines, PrinterBase.FEED_LINE_DOT_MIN, PrinterBase.FEED_LINE_DOT_MAX, "dotlines is invalid! dotlines: ");
                 Logging.i(TAG, clientAddress, "dotlines = " + dotlines);
 
                 // Zero also takes the reverse branch here.
@@ -389,7 +389,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(TAG, clientAddress, "feedMarkPosition() start --------------------");
 
                 // Upper limit is 255 here, much lower than the 8192 allowed in FeedDotLine.
-                checkRange(dotLines, -48, 255, "dotLines is invalid: ");
+                checkRange(dotLines, PrinterBase.MARK_POSITION_FEED_MIN, PrinterBase.MARK_POSITION_FEED_MAX, "dotLines is invalid: ");
 
                 byte[] sendData = mPrinter.createHeadOfMarkPaperCmd(dotLines);
 
@@ -418,7 +418,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_ALL);
 
                 // Registration numbers run from 0 to 99.
-                checkRange(regNum, 0, 99, "regNum is invalid: ");
+                checkRange(regNum, PrinterBase.LOGO_IMAGE_REGNUM_MIN, PrinterBase.LOGO_IMAGE_REGNUM_MAX, "regNum is invalid: ");
 
                 byte[] sendData = mPrinter.createPrintLogoCmd(regNum);
 
@@ -490,7 +490,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     // height must lie within the range allowed for this barcode type.
                     if (moduleHeight == 0)
                     {
-                        moduleHeight = 162;
+                        moduleHeight = PrinterBase.BARCODE_MODULE_HEIGHT_DEFAULT;
                         Logging.i(TAG, clientAddress, "Set moduleHeight to init value : " + moduleHeight);
                     }
                     else if (moduleHeight < _type.getModuleHeightMin() || moduleHeight > _type.getModuleHeightMax())

@@ -99,15 +99,15 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(TAG, clientAddress, "printPageModeRectangle() start --------------------");
 
                 //Parameter range checking
-                checkRange(startX, 0, 2395, "startX is invalid: ");
+                checkRange(startX, PrinterBase.RECTANGLE_START_X_MIN, PrinterBase.RECTANGLE_START_X_MAX, "startX is invalid: ");
                 // The upper bound 2395 is 2400 minus the minimum width of 4 minus one dot. That
                 // way, a rectangle starting at the maximum origin can still fit.
-                checkRange(startY, 0, 2395, "startY is invalid: ");
+                checkRange(startY, PrinterBase.RECTANGLE_START_Y_MIN, PrinterBase.RECTANGLE_START_Y_MAX, "startY is invalid: ");
                 // The minimum of 4 equals twice the minimum thickness of 2, so the smallest frame
                 // is exactly two borders wide.
-                checkRange(width, 4, 2400, "width is invalid: ");
-                checkRange(height, 4, 2400, "height is invalid: ");
-                checkRange(thickness, 2, 40, "thickness is invalid: ");
+                checkRange(width, PrinterBase.RECTANGLE_WIDTH_MIN, PrinterBase.RECTANGLE_WIDTH_MAX, "width is invalid: ");
+                checkRange(height, PrinterBase.RECTANGLE_HEIGHT_MIN, PrinterBase.RECTANGLE_HEIGHT_MAX, "height is invalid: ");
+                checkRange(thickness, PrinterBase.RECTANGLE_THICKNESS_MIN, PrinterBase.RECTANGLE_THICKNESS_MAX, "thickness is invalid: ");
 
                 // The frame is drawn inward from each edge, so two borders must fit across the
                 // width. For example, thickness 40 needs a width of at least 80.
@@ -128,13 +128,13 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 // The rectangle must stay inside the 2400-dot page area. For example, startX 2395
                 // with the minimum width 4 ends at 2399, which is accepted; a width of 6 at that
                 // start is rejected.
-                if (startX + width > 2400)
+                if (startX + width > PrinterBase.RECTANGLE_DOT_MAX)
                 {
                     string a = "startX or width is invalid: " + startX + ", " + width;
                     Logging.w(TAG, clientAddress, a);
                     throw new PrinterException(ErrorCode.ERR_PARAM, a);
                 }
-                if (startY + height > 2400)
+                if (startY + height > PrinterBase.RECTANGLE_DOT_MAX)
                 {
                     string a = "startY or height is invalid: " + startY + ", " + height;
                     Logging.w(TAG, clientAddress, a);
@@ -447,7 +447,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_ALL);
 
                 //Range checking
-                checkRange(space, 0, 255, "Space is invalid: ");
+                checkRange(space, PrinterBase.RIGHT_SPACE_MIN, PrinterBase.RIGHT_SPACE_MAX, "Space is invalid: ");
 
                 // Create command
                 byte[] b = mPrinter.createSetCharacterRightSpaceCmd(space);
@@ -484,7 +484,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_ALL);
 
                 //Range checking
-                checkRange(lineSpacing, 0, 255, "lineSpacing is invalid: ");
+                checkRange(lineSpacing, PrinterBase.LINE_SPACING_MIN, PrinterBase.LINE_SPACING_MAX, "lineSpacing is invalid: ");
 
                 // Create command
                 byte[] b = mPrinter.createSetLineSpacingCmd(lineSpacing);
@@ -524,7 +524,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_ALL);
 
                 //Range checking
-                checkRange(horizontalPosition, 0, 2399,
+                checkRange(horizontalPosition, PrinterBase.HORIZONTAL_POSITION_MIN, PrinterBase.HORIZONTAL_POSITION_MAX,
                     "horizontalPosition is invalid: ");
 
                 // Create command
@@ -576,12 +576,12 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(TAG, clientAddress, "selectPageMode() start --------------------");
 
                 //Parameter range checking
-                checkRange(startX, 0, 2399, "startX is invalid: ");
-                checkRange(startY, 0, 2399, "startY is invalid: ");
+                checkRange(startX, PrinterBase.PAGEMODE_WIDTH_DOT_MIN, PrinterBase.PAGEMODE_WIDTH_DOT_MAX, "startX is invalid: ");
+                checkRange(startY, PrinterBase.PAGEMODE_HEIGHT_DOT_MIN, PrinterBase.PAGEMODE_HEIGHT_DOT_MAX, "startY is invalid: ");
                 // The region must be at least one dot in each direction. The origin and size are
                 // checked independently, so their sum is not limited here.
-                checkRange(width, 1, 2400, "width is invalid: ");
-                checkRange(height, 1, 2400, "height is invalid: ");
+                checkRange(width, PrinterBase.PAGEMODE_PRINT_WIDTH_DOT_MIN, PrinterBase.PAGEMODE_PRINT_WIDTH_DOT_MAX, "width is invalid: ");
+                checkRange(height, PrinterBase.PAGEMODE_PRINT_HEIGHT_DOT_MIN, PrinterBase.PAGEMODE_PRINT_HEIGHT_DOT_MAX, "height is invalid: ");
 
                 int d;
                 int xH, xL, yH, yL, dxH, dxL, dyH, dyL;
@@ -751,7 +751,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(TAG, clientAddress, "setPageModeVerticalPosition() start --------------------");
 
                 //Parameter range checking
-                checkRange(verticalPosition, 0, 2399,
+                checkRange(verticalPosition, PrinterBase.PAGEMODE_VERTICAL_POSITION_MIN, PrinterBase.PAGEMODE_VERTICAL_POSITION_MAX,
                     "verticalPosition is invalid: ");
 
                 // The position is split into high and low bytes for logging only. For example,

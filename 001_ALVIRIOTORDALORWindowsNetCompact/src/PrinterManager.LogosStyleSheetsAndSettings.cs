@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using mobileprinter;
+using mobileprinter.Mobileprinter;
 using System.Runtime.InteropServices;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.Utility;
 
@@ -18,7 +19,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                 // Logo slots are 0 to 99. An out-of-range value is rejected before the file is
                 // opened or the image decoded.
-                checkRange(regNum, 0, 99, "regNum is invalid: ");
+                checkRange(regNum, PrinterBase.LOGO_IMAGE_REGNUM_MIN, PrinterBase.LOGO_IMAGE_REGNUM_MAX, "regNum is invalid: ");
 
                 String fileExtension = assertFileValidity(filePath);
                 // The check is an exact, case-sensitive string match on whatever
@@ -50,13 +51,13 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                             Logging.i(TAG, clientAddress,
                                     "Image size: " + width + " x " + height);
 
-                            checkRange(width, 1, 8192, "Image width size is invalid: ");
-                            checkRange(height, 1, 2304, "Image height size is invalid: ");
+                            checkRange(width, PrinterBase.LOGO_IMAGE_SIZE_WIDTH_MIN, PrinterBase.LOGO_IMAGE_SIZE_WIDTH_MAX, "Image width size is invalid: ");
+                            checkRange(height, PrinterBase.LOGO_IMAGE_SIZE_HEIGHT_MIN, PrinterBase.LOGO_IMAGE_SIZE_HEIGHT_MAX, "Image height size is invalid: ");
                             // The limit applies to the packed bitmap, not to width times height.
                             // At the full 8192 width a row is 1024 bytes, so the height can be at
                             // most 895: 1024 * 895 = 916480 passes, while 896 rows give 917504 and
                             // are rejected.
-                            if (WidthByte * mHeightByte > 917490)
+                            if (WidthByte * mHeightByte > PrinterBase.LOGO_DATA_SIZE_MAX)
                             {
                                 String mes = "Image size is invalid: " + (WidthByte * mHeightByte);
                                 Logging.e(TAG, clientAddress, mes);
@@ -186,7 +187,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
                 assertConnection(CHECK_OFFLINE);
 
-                checkRange(regNum, 0, 99, "regNum is invalid: ");
+                checkRange(regNum, PrinterBase.LOGO_IMAGE_REGNUM_MIN, PrinterBase.LOGO_IMAGE_REGNUM_MAX, "regNum is invalid: ");
 
                 byte[] cmd = mPrinter.createDeleteLogoCmd(regNum);
                 write(cmd, 0, configWriteTimeout, true);
@@ -226,7 +227,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(PrinterManager.TAG, clientAddress, "registerStyleSheet() start --------------------");
 
                 // Style sheets use slots 1 to 4, unlike logos, which use 0 to 99.
-                checkRange(regNum, 1, 4, "regNum is invalid: ");
+                checkRange(regNum, PrinterBase.STYLE_SHEET_REGNUM_MIN, PrinterBase.STYLE_SHEET_REGNUM_MAX, "regNum is invalid: ");
 
                 String fileExtension = assertFileValidity(filePath);
                 if (fileExtension == "css")
@@ -371,7 +372,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 Logging.i(PrinterManager.TAG, clientAddress,
                         "deleteStyleSheet() start --------------------");
 
-                checkRange(regNum, 1, 4, "regNum is invalid: ");
+                checkRange(regNum, PrinterBase.STYLE_SHEET_REGNUM_MIN, PrinterBase.STYLE_SHEET_REGNUM_MAX, "regNum is invalid: ");
 
                 byte[] cmd = mPrinter.createDeleteStyleSheetCmd(regNum);
                 write(cmd, 0, configWriteTimeout, true);
