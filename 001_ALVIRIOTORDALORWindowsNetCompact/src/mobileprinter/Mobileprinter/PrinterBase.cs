@@ -319,13 +319,13 @@ namespace mobileprinter.Mobileprinter
         /// The real-time command and function-setting byte arrays are instance fields, so each
         /// printer object has its own copy.
         /// </summary>
-        private byte[] REAL_TIME_COMMAND = new byte[] { 29, 40, 68, 3, 0, 20, 1, 1 };
+        private byte[] REAL_TIME_COMMAND = new byte[] { (byte)ALVIRIO_CMD.GS, 40, 68, 3, 0, 20, 1, 1 };
         private const int INDEX_COMMAND_SETTING = 12;
         public byte CLOSE_RESPONSE_CMD = 0x8A;
         public int CLOSE_RESPONSE_TIMEOUT = 3000;
-        private byte[] RESPONSE_FUNCTION_SETTING = new byte[] { 18, 108, 0 };
+        private byte[] RESPONSE_FUNCTION_SETTING = new byte[] { (byte)ALVIRIO_CMD.DC2, 108, 0 };
         private const byte ENABLE_SELECT_REAL_TIME_COMMAND = 0x04;
-        private byte[] mChangeFunctionSetting = new byte[] { 0x012, 0x077, 0x00D, 0x000, 0x000 };
+        private byte[] mChangeFunctionSetting = new byte[] { (byte)ALVIRIO_CMD.DC2, 0x077, 0x00D, 0x000, 0x000 };
         /// <summary>
         /// QRコードの最大文字数
         /// </summary>
@@ -344,7 +344,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createAutoStatusResponseCmd(byte cmd)
         {
-            return new byte[]{(byte)29, 97, (byte)cmd};
+            return new byte[]{(byte)ALVIRIO_CMD.GS, 97, cmd};
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace mobileprinter.Mobileprinter
 
         public byte[] createExecutionResponseRequestCmd(byte cmd)
         {
-            return new byte[]{(byte)18, 113, (byte)cmd};
+            return new byte[]{(byte)ALVIRIO_CMD.DC2, 113, cmd};
         }
 
         /// <summary>
@@ -430,13 +430,12 @@ namespace mobileprinter.Mobileprinter
 
             // The ArrayList holds boxed bytes, so each item is cast back to byte when copied into
             // the result.
-            byte[] b2 = new byte[cmds.Count];
-            for (int i = 0; i < b2.Length; i++)
+            byte[] result = new byte[cmds.Count];
+            for (int i = 0; i < result.Length; i++)
             {
-                byte data = (byte)cmds[i];
-                b2[i] = data;
+                result[i] = (byte)cmds[i];
             }
-            return b2;
+            return result;
         }
 
         /// <summary>
@@ -445,7 +444,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createTagProcessingStartedCmd()
         {
-          return  new byte[]{(byte)29,(byte)123,(byte)48};
+          return  new byte[]{(byte)ALVIRIO_CMD.GS, 123, 48};
         }
 
         /// <summary>
@@ -455,7 +454,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createPaperFeedCmd(byte cmd)
         {
-          return new byte[]{(byte)27,(byte)100,cmd};
+          return new byte[]{(byte)ALVIRIO_CMD.ESC, 100, cmd};
         }
 
         /// <summary>
@@ -475,13 +474,13 @@ namespace mobileprinter.Mobileprinter
 
             for (int i = 0; i < loop; i++)
             {
-                b[i * cmdlen] = (byte)27;
-                b[i * cmdlen + 1] = (byte)74;
+                b[i * cmdlen] = (byte)ALVIRIO_CMD.ESC;
+                b[i * cmdlen + 1] = 74;
                 // The last command carries the remainder. When dotlines divides evenly by 255,
                 // there is no remainder, so every command, including the last, carries 255.
                 if (i < loop - 1 || dotlines % maxlines == 0)
                 {
-                    b[i * cmdlen + 2] = (byte)255;
+                    b[i * cmdlen + 2] = 255;
                 }
                 else
                 {
@@ -501,7 +500,7 @@ namespace mobileprinter.Mobileprinter
             // Only the magnitude is sent, so callers may pass a negative value, as
             // FEED_LINE_DOT_MIN allows. The byte cast keeps only the low 8 bits, so magnitudes
             // above 255 wrap.
-            return new byte[]{(byte)27, (byte)106, (byte)Math.Abs(dotlines)};
+            return new byte[]{(byte)ALVIRIO_CMD.ESC, 106, (byte)Math.Abs(dotlines)};
         }
 
         /// <summary>
@@ -512,7 +511,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createPaperFeedToCutPositionCmd(byte m, byte n)
         {
-            return new byte[]{(byte)29, (byte)86, m, n};
+            return new byte[]{(byte)ALVIRIO_CMD.GS, 86, m, n};
         }
 
         /// <summary>
@@ -527,7 +526,7 @@ namespace mobileprinter.Mobileprinter
             // MARK_POSITION_FEED_MAX keep the magnitude within one byte.
             int minus;
             if (dotLines < 0) minus = 1; else minus = 0;
-            byte[] cmd = {(byte)29, (byte)INDEX_COMMAND_SETTING, (byte)29, (byte)65, (byte)0, (byte)0};
+            byte[] cmd = {(byte)ALVIRIO_CMD.GS, (byte)ALVIRIO_CMD.FF, (byte)ALVIRIO_CMD.GS, 65, 0, 0};
             cmd[4] = (byte)minus;
             cmd[5] = (byte)Math.Abs(dotLines);
             return cmd;
@@ -544,11 +543,8 @@ namespace mobileprinter.Mobileprinter
             // and 42 becomes '4' '2'. This covers only 0..99, the LOGO_IMAGE_REGNUM range.
             int hi = regNum / 10 + '0';
             int lo = regNum % 10 + '0';
-            // The second byte is 40, the value of RECTANGLE_THICKNESS_MAX. The same constant
-            // appears in createDeleteLogoCmd and in the rectangle command, so changing it changes
-            // all three byte sequences.
-            byte[] us = {(byte)29, (byte)RECTANGLE_THICKNESS_MAX, (byte)'L', (byte)6, (byte)0,
-            (byte)'0', (byte)'E', (byte)0, (byte)0, (byte)1, (byte)1};
+            byte[] us = {(byte)ALVIRIO_CMD.GS, (byte)'(', (byte)'L', 6, 0,
+            (byte)'0', (byte)'E', 0, 0, 1, 1};
             us[7] = (byte)hi;
             us[8] = (byte)lo;
             return us;
@@ -646,7 +642,7 @@ namespace mobileprinter.Mobileprinter
                 {
                     cmd[index++] = binary[i];
                 }
-                cmd[index++] = (byte)2;
+                cmd[index++] = 2;
                 for (; i < binary.Length; i++)
                 {
                     cmd[index++] = binary[i];
@@ -662,7 +658,7 @@ namespace mobileprinter.Mobileprinter
                 {
                     cmd[index++] = binary[i];
                 }
-                cmd[index++] = (byte)5;
+                cmd[index++] = 5;
                 for (; i < binary.Length; i++)
                 {
                     cmd[index++] = binary[i];
@@ -705,14 +701,12 @@ namespace mobileprinter.Mobileprinter
         /// <param name="thickness">線幅</param>
         public byte[] createPrintPageModeRectangleCmd(int startX, int startY, int width, int height, int thickness)
         {
-            byte[] cmd = { 10, 29, 36, 0, 0, 19, RECTANGLE_THICKNESS_MAX, 43, 65, 67, 76, 0, 0, 0, 0, 112, 0, 0,
+            byte[] cmd = { (byte)ALVIRIO_CMD.LF, (byte)ALVIRIO_CMD.GS, 36, 0, 0, (byte)ALVIRIO_CMD.DC3, 40, 43, 65, 67, 76, 0, 0, 0, 0, 112, 0, 0,
                             66, 67, 76, 0, 0, 0, 0, 76, 0, 0, 0, 0, 112, 0, 0, 67, 65, 112, 0, 0, 67, 45, 41};
             cmd[3] = (byte)(startY % 256);
             cmd[4] = (byte)(startY / 256);
             cmd[11] = (byte)(startX % 256);
-            // Index 12 is INDEX_COMMAND_SETTING, so this writes the high byte of the left edge.
-            // Changing that constant would move this write as well.
-            cmd[INDEX_COMMAND_SETTING] = (byte)(startX / 256);
+            cmd[12] = (byte)(startX / 256);
             // The right edge is the last dot inside the rectangle, so it is startX + width - 1.
             // For example, startX 100 and width 300 give 399, sent as 143 and 1.
             cmd[13] = (byte)((startX + width - 1) % 256);
@@ -766,10 +760,10 @@ namespace mobileprinter.Mobileprinter
             // set to CURRENT returns an empty array.
             if (type != CharacterType.CHAR_TYPE_FONT_CURRENT)
             {
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                 cmdArray.Add((byte)'M');
                 cmdArray.Add((byte)type);
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.DC2);
+                cmdArray.Add((byte)ALVIRIO_CMD.DC2);
                 cmdArray.Add((byte)'.');
                 cmdArray.Add((byte)type);
             }
@@ -797,7 +791,7 @@ namespace mobileprinter.Mobileprinter
 
             if (verticalScale != CharacterScale.CHAR_SCALE_CURRENT || horizontalScale != CharacterScale.CHAR_SCALE_CURRENT)
             {
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.GS);
+                cmdArray.Add((byte)ALVIRIO_CMD.GS);
                 cmdArray.Add((byte)'!');
                 cmdArray.Add(textScale);
             }
@@ -806,10 +800,10 @@ namespace mobileprinter.Mobileprinter
             {
                 // The same underline value is sent with both ESC - and FS -, so both settings
                 // always change together.
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                 cmdArray.Add((byte)'-');
                 cmdArray.Add((byte)underline);
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.FS);
+                cmdArray.Add((byte)ALVIRIO_CMD.FS);
                 cmdArray.Add((byte)'-');
                 cmdArray.Add((byte)underline);
 
@@ -817,7 +811,7 @@ namespace mobileprinter.Mobileprinter
 
             if (bold != Bold.CHAR_BOLD_CURRENT)
             {
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                 cmdArray.Add((byte)'E');
                 // Only ON and OFF add a parameter byte. Any other non-CURRENT value would leave
                 // ESC E without its parameter. The same applies to reverse below.
@@ -834,7 +828,7 @@ namespace mobileprinter.Mobileprinter
 
             if (rotate != Rotate.ROTATE_CURRENT)
             {
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                 // ESC V turns the 90-degree rotation on or off, and ESC { turns upside-down
                 // printing on or off. Every case sets both, so no earlier rotation survives. A
                 // 90-degree turn to the left is sent as the 90-degree setting plus upside-down.
@@ -843,28 +837,28 @@ namespace mobileprinter.Mobileprinter
                     case Rotate.ROTATE_NONE:
                         cmdArray.Add((byte)'V');
                         cmdArray.Add(0x00);
-                        cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                        cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                         cmdArray.Add((byte)'{');
                         cmdArray.Add(0x00);
                         break;
                     case Rotate.ROTATE_90_TO_RIGHT:
                         cmdArray.Add((byte)'V');
                         cmdArray.Add(0x01);
-                        cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                        cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                         cmdArray.Add((byte)'{');
                         cmdArray.Add(0x00);
                         break;
                     case Rotate.ROTATE_180:
                         cmdArray.Add((byte)'V');
                         cmdArray.Add(0x00);
-                        cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                        cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                         cmdArray.Add((byte)'{');
                         cmdArray.Add(0x01);
                         break;
                     case Rotate.ROTATE_90_TO_LEFT:
                         cmdArray.Add((byte)'V');
                         cmdArray.Add(0x01);
-                        cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.ESC);
+                        cmdArray.Add((byte)ALVIRIO_CMD.ESC);
                         cmdArray.Add((byte)'{');
                         cmdArray.Add(0x01);
                         break;
@@ -873,7 +867,7 @@ namespace mobileprinter.Mobileprinter
 
             if (reverse != Reverse.CHAR_REVERSE_CURRENT)
             {
-                cmdArray.Add((byte)(int)ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ALVIRIO_CMD.GS);
+                cmdArray.Add((byte)ALVIRIO_CMD.GS);
                 cmdArray.Add((byte)'B');
                 switch (reverse)
                 {
@@ -886,8 +880,7 @@ namespace mobileprinter.Mobileprinter
                 }
             }
 
-            var cmd = new byte[cmdArray.Count];
-            cmd = cmdArray.ToArray();
+            var cmd = cmdArray.ToArray();
 
             return (cmd);
         }
@@ -900,7 +893,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createSetStandardModeAreaCmd(int leftMargin, int printAreaWidth)
         {
-            byte[] cmd = {(byte)29, (byte)76, (byte)0, (byte)0, (byte)29, (byte)87, (byte)0, (byte)0};
+            byte[] cmd = {(byte)ALVIRIO_CMD.GS, 76, 0, 0, (byte)ALVIRIO_CMD.GS, 87, 0, 0};
             // The left margin and the print area width are each sent as a low byte followed by a
             // high byte. For example, a width of 576 is sent as 64 and 2.
             cmd[2] = (byte)(leftMargin % 256);
@@ -921,13 +914,13 @@ namespace mobileprinter.Mobileprinter
             switch (align)
             {
                 case Alignment.ALIGN_LEFT:
-                    cmd = new byte[] { (byte)27, (byte)97, 0 };
+                    cmd = new byte[] { (byte)ALVIRIO_CMD.ESC, 97, 0 };
                     break;
                 case Alignment.ALIGN_CENTER:
-                    cmd = new byte[] { (byte)27, (byte)97, 1 };
+                    cmd = new byte[] { (byte)ALVIRIO_CMD.ESC, 97, 1 };
                     break;
                 case Alignment.ALIGN_RIGHT:
-                    cmd = new byte[] { (byte)27, (byte)97, 2 };
+                    cmd = new byte[] { (byte)ALVIRIO_CMD.ESC, 97, 2 };
                     break;
                 // Only left, center and right produce a command. Any other value is logged and
                 // thrown as ERR_PARAM.
@@ -946,7 +939,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createSetCharacterRightSpaceCmd(int space)
         {
-            byte[] cmd = {(byte)27, (byte)32, (byte)0, (byte)28, (byte)83, (byte)0, (byte)0};
+            byte[] cmd = {(byte)ALVIRIO_CMD.ESC, (byte)ALVIRIO_CMD.SP, 0, (byte)ALVIRIO_CMD.FS, 83, 0, 0};
             // The same spacing value goes to both ESC SP and FS S. For FS S, it is placed in the
             // second parameter, and the first parameter is 0.
             cmd[2] = (byte)space;
@@ -962,8 +955,8 @@ namespace mobileprinter.Mobileprinter
         public byte[] createSetLineSpacingCmd(int lineSpacing)
         {
             byte[] cmd = new byte[3];
-            cmd[0] = (byte)27;
-            cmd[1] = (byte)51;
+            cmd[0] = (byte)ALVIRIO_CMD.ESC;
+            cmd[1] = 51;
             cmd[2] = (byte)lineSpacing;
             return (cmd);
         }
@@ -976,8 +969,8 @@ namespace mobileprinter.Mobileprinter
         public byte[] createSetHorizontalPositionCmd(int horizontalPosition)
         {
             byte[] cmd = new byte[4];
-            cmd[0] = (byte)27;
-            cmd[1] = (byte)36;
+            cmd[0] = (byte)ALVIRIO_CMD.ESC;
+            cmd[1] = 36;
             // The position is sent as a low byte followed by a high byte, for values up to
             // HORIZONTAL_POSITION_MAX, which is 2399.
             cmd[2] = (byte)(horizontalPosition%256);
@@ -1009,11 +1002,11 @@ namespace mobileprinter.Mobileprinter
             Logging.i(TAG, clientAddress, string.Format("xH = {0:d}, xL = {1:d}, yH = {2:d}, yL = {3:d}, dxH = {4:d}, dxL = {5:d}, dyH = {6:d}, dyL = {7:d}", xH, xL, yH, yL, dxH, dxL, dyH, dyL));
             // The printer enters page mode first, then receives the print area, then the print
             // direction. The area and direction are sent after ESC L.
-            byte[] cmd = { (byte)27, (byte)76,//ページモード移行
+            byte[] cmd = { (byte)ALVIRIO_CMD.ESC, 76,//ページモード移行
 		//印字領域指定コマンドはx方向絶対値,y方向絶対値にてドットで指定
-                (byte)27, (byte)87, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0,
-                (byte)27, (byte)84,//印字方向(ここではdirectionで指定)
-                (byte)0};
+                (byte)ALVIRIO_CMD.ESC, 87, 0, 0, 0, 0, 0, 0, 0, 0,
+                (byte)ALVIRIO_CMD.ESC, 84,//印字方向(ここではdirectionで指定)
+                0};
             cmd[4] = (byte)xL;
             cmd[5] = (byte)xH;
             cmd[6] = (byte)yL;
@@ -1033,7 +1026,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createPrintPageModeDataCmd()
         {
-            byte[] cmd = new byte[]{(byte)27,(byte)12};
+            byte[] cmd = new byte[]{(byte)ALVIRIO_CMD.ESC, (byte)ALVIRIO_CMD.FF};
             return cmd;
         }
 	
@@ -1043,7 +1036,7 @@ namespace mobileprinter.Mobileprinter
         /// <returns>コマンド値</returns>
         public byte[] createSelectStandardModeCmd()
         {
-            byte[] cmd = new byte[]{(byte)27,(byte)83};
+            byte[] cmd = new byte[]{(byte)ALVIRIO_CMD.ESC, 83};
             return cmd;
         }
 
@@ -1058,7 +1051,7 @@ namespace mobileprinter.Mobileprinter
             int nh = verticalPosition / 256;
             int nl = verticalPosition % 256;
             Logging.i(TAG, clientAddress, string.Format("nh = {0:d}, nl = {1:d}", nh, nl));
-            byte[] cmd = {(byte)29, (byte)36, (byte)nl, (byte)nh};
+            byte[] cmd = {(byte)ALVIRIO_CMD.GS, 36, (byte)nl, (byte)nh};
             return cmd;
         }
 	
@@ -1075,8 +1068,8 @@ namespace mobileprinter.Mobileprinter
             int hi = regNum / 10 + '0';
             int lo = regNum % 10 + '0';
 
-            byte[] head = {(byte)29, (byte)56, (byte)'L', (byte)0, (byte)0, (byte)0,(byte)0,
-                (byte)'0', (byte)'C', (byte)'0', (byte)0, (byte)0, (byte)1, (byte)0, (byte)0, (byte)0, (byte)0, (byte)'1'};
+            byte[] head = {(byte)ALVIRIO_CMD.GS, 56, (byte)'L', 0, 0, 0, 0,
+                (byte)'0', (byte)'C', (byte)'0', 0, 0, 1, 0, 0, 0, 0, (byte)'1'};
             // The four-byte little-endian length counts everything after the length field. That is
             // the 11 header bytes after byte 6, plus the image data. For example, 1000 bytes of
             // image give 1011, sent as 243, 3, 0, 0.
@@ -1094,13 +1087,11 @@ namespace mobileprinter.Mobileprinter
             head[15] = (byte)(yDots % 256);
             head[16] = (byte)(yDots / 256);
 
-            byte[] cmd = head;
-
-            byte[] ret = new byte[cmd.Length + imgData.Length];
+            byte[] ret = new byte[head.Length + imgData.Length];
             // The header comes first and the image bytes follow it, copied in order.
             for (int i = 0; i < ret.Length; i++)
             {
-                ret[i] = (i < cmd.Length) ? cmd[i] : imgData[i - cmd.Length];
+                ret[i] = (i < head.Length) ? head[i] : imgData[i - head.Length];
             }
 
             return ret;
@@ -1119,12 +1110,12 @@ namespace mobileprinter.Mobileprinter
             int lo = regNum % 10 + '0';
             byte[] cmd = new byte[9];
             int index = 0;
-            cmd[index++] = (byte)29;
-            cmd[index++] = (byte)RECTANGLE_THICKNESS_MAX;
+            cmd[index++] = (byte)ALVIRIO_CMD.GS;
+            cmd[index++] = (byte)'(';
             cmd[index++] = (byte)'L';
             // The byte pair 4, 0 is the length of the four bytes that follow it.
-            cmd[index++] = (byte)4;
-            cmd[index++] = (byte)0;
+            cmd[index++] = 4;
+            cmd[index++] = 0;
             cmd[index++] = (byte)'0';
             cmd[index++] = (byte)'B';
             cmd[index++] = (byte)hi;
@@ -1144,8 +1135,8 @@ namespace mobileprinter.Mobileprinter
             byte[] cmd = new byte[5 + fileLength + 1];
             int index = 0;
 
-            cmd[index++] = (byte)29;
-            cmd[index++] = (byte)123;
+            cmd[index++] = (byte)ALVIRIO_CMD.GS;
+            cmd[index++] = 123;
             cmd[index++] = (byte)'1';
             cmd[index++] = (byte)regNum;
             // regNum and c_count are each cast to a single byte.
@@ -1170,7 +1161,7 @@ namespace mobileprinter.Mobileprinter
             }
 
             // The trailing 0 byte ends the style sheet data.
-            cmd[index++] = (byte)0;
+            cmd[index++] = 0;
             return cmd;
         }
         /// <summary>
@@ -1183,8 +1174,8 @@ namespace mobileprinter.Mobileprinter
             byte[] cmd = new byte[4];
             int index = 0;
 
-            cmd[index++] = (byte)29;
-            cmd[index++] = (byte)123;
+            cmd[index++] = (byte)ALVIRIO_CMD.GS;
+            cmd[index++] = 123;
             cmd[index++] = (byte)'2';
             cmd[index++] = (byte)regNum;
             return cmd;
