@@ -36,15 +36,15 @@ namespace mobileprinter.Mobileprinter
             HTML_FILE_CAPABILITY = false;
             // RLE is off here, so image data for this model must be sent uncompressed.
             RLE_CAPABILITY = false;
-            // The parameter type 1 here versus 2 on MP_B20 picks which barcode parameter set each
-            // model accepts.
-            BARCODE_PARAMETER_TYPE = 1;
-            QRCODE_PARAMETER_TYPE = 1;
-            PDF417_PARAMETER_TYPE = 1;
-            DATAMATRIX_PARAMETER_TYPE = 1;
-            GS1_STACKED_PARAMETER_TYPE = 1;
-            GS1_STACKED_OMNI_DIRECTIONAL_PARAMETER_TYPE = 1;
-            GS1_EXPANDED_STACKED_PARAMETER_TYPE = 1;
+            // The parameter type RP here versus MP_B on MP_B20 picks which barcode parameter set
+            // each model accepts.
+            BARCODE_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            QRCODE_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            PDF417_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            DATAMATRIX_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            GS1_STACKED_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            GS1_STACKED_OMNI_DIRECTIONAL_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
+            GS1_EXPANDED_STACKED_PARAMETER_TYPE = BARCODE_PARAMETER_TYPE_RP;
             // Bit mask applied to status bytes; 223 here against 23 on MP_B20, so more error bits
             // are checked on this model.
             STATUS_ERROR_MASK = 223;
