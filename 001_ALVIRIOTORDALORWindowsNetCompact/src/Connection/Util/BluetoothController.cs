@@ -14,7 +14,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
     /// </summary>
     public class BluetoothController : BaseController
     {
-        private new static readonly string TAG = typeof(BluetoothController).Name;
+        private static readonly string TAG = typeof(BluetoothController).Name;
 
         public BluetoothClientAdapter btAdapter;
         private String address = "";
@@ -260,14 +260,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         public Exception ex;
         private static readonly string SubTAG = typeof(TaskInfoBT).Name;
 
-        /// <summary>
-        /// btcl must be a BluetoothController, otherwise the cast throws.
-        /// </summary>
-        public TaskInfoBT(Object btcl, byte[] data1, bool stopIfResetting1)
+        public TaskInfoBT(BluetoothController controller, byte[] data, bool stopIfResetting)
         {
-            this.controller = (BluetoothController)btcl;
-            this.data = data1;
-            this.stopIfResetting = stopIfResetting1;
+            this.controller = controller;
+            this.data = data;
+            this.stopIfResetting = stopIfResetting;
         }
 
         public void ThreadProc()
@@ -321,7 +318,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             {
                 // Data goes out in pieces of at most 1320 bytes; 3000 bytes go as 1320, 1320 and
                 // 360.
-                int MAX_SEND = 1320;
+                int MAX_SEND = BaseController.SEND_BT_BUFFER_SIZE;
                 int offset = 0;
 
                 while (offset < data.Length)

@@ -18,18 +18,18 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         public int responseTimeout;
 
         private WiFiController controller;
-        public TaskInfoWiFi(Object btcl, int resTimeout)
+        public TaskInfoWiFi(WiFiController controller, int resTimeout)
         {
-            this.controller = (WiFiController)btcl;
+            this.controller = controller;
             responseTimeout = resTimeout;
 
         }
 
-        public TaskInfoWiFi(Object btcl, byte[] data1, bool stopIfResetting1)
+        public TaskInfoWiFi(WiFiController controller, byte[] data, bool stopIfResetting)
         {
-            this.controller = (WiFiController)btcl;
-            this.data = data1;
-            this.stopIfResetting = stopIfResetting1;
+            this.controller = controller;
+            this.data = data;
+            this.stopIfResetting = stopIfResetting;
         }
         /// <summary>
         /// Start time in ms, set by the caller before the thread starts; the write timeout counts
@@ -182,15 +182,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
          * */
         public WiFiController.ResetResult callReset()
         {
-            int tmpRecvPort;
-            tmpRecvPort = 26100;
+            int resetPort = 26100;
 
-            Logging.i(SubTAG, controller.getAddress(), "Send reset command to " + controller.getAddress() + ":" + tmpRecvPort);
+            Logging.i(SubTAG, controller.getAddress(), "Send reset command to " + controller.getAddress() + ":" + resetPort);
 
             byte[] ret;
             try
             {
-                ret = OneRequestSender.sendOneRequest(controller.getAddress(), tmpRecvPort, controller.RESET_CMD,
+                ret = OneRequestSender.sendOneRequest(controller.getAddress(), resetPort, controller.RESET_CMD,
                         controller.RESET_RESP.Length, responseTimeout);
             }
             catch (System.Exception)

@@ -120,10 +120,10 @@ public class UsbController : BaseController
         try
         {
             lpdwResult = this.m_Port.Read(ref buffer, buffer.Length, ref size);
-            // Only result code 1167 marks the port as closed; other nonzero codes are ignored and
-            // the byte count is still returned.
+            // Only ERROR_DEVICE_NOT_CONNECTED marks the port as closed; other nonzero codes are
+            // ignored and the byte count is still returned.
             if (((lpdwResult != 0))
-                && (lpdwResult == 1167))
+                && (lpdwResult == PortLPT.ERROR_DEVICE_NOT_CONNECTED))
             {
                 Logging.e(TAG, this.getAddress(), "m_Open = false;");
                 this.m_Open = false;
@@ -226,9 +226,8 @@ public class UsbController : BaseController
                 lpdwResult = this.m_Port.Reset();
                 if (lpdwResult != 0)
                 {
-                    // The reset result is compared with SEND_TCP_BUFFER_SIZE to choose a timeout
-                    // error over a plain IOException.
-                    if (lpdwResult == SEND_TCP_BUFFER_SIZE)
+                    // A timeout result gives a timeout error instead of a plain IOException.
+                    if (lpdwResult == PortLPT.ERROR_TIMEOUT)
                     {
                         throw new PrinterException(ErrorCode.ERR_TIMEOUT, "Write timeout!");
                     }
@@ -301,11 +300,11 @@ public class UsbController : BaseController
         public long currentTime;
         public Exception ex = null;
 
-        public TaskInfoUSB(object btcl, byte[] data1, bool stopIfResetting1)
+        public TaskInfoUSB(UsbController controller, byte[] data, bool stopIfResetting)
         {
-            this.controller = (UsbController)btcl;
-            this.data = data1;
-            this.stopIfResetting = stopIfResetting1;
+            this.controller = controller;
+            this.data = data;
+            this.stopIfResetting = stopIfResetting;
         }
 
         public void ThreadProc()
@@ -358,7 +357,7 @@ public class UsbController : BaseController
             {
                 // Data goes out in pieces of at most 1024 bytes with a 10 ms pause between them;
                 // 2500 bytes are sent as 1024, 1024 and 452.
-                int SPP_MAX_SEND_PACKET = 1024;
+                int SPP_MAX_SEND_PACKET = SEND_USB_BUFFER_SIZE;
 
                 Logging.i(TAG, this.controller.getAddress(), "Total data size: " + this.data.Length);
                 int sentLength = 0;
@@ -417,9 +416,9 @@ public class UsbController : BaseController
                 Logging.i(SubTAG, this.controller.getAddress(), this.data.Length + " bytes had been sent.");
                 return WriteResult.SUCCESS;
             }
-            catch (PrinterException cnce)
+            catch (PrinterException e)
             {
-                Logging.e(SubTAG, this.controller.getAddress(), "Send failed: " + cnce);
+                Logging.e(SubTAG, this.controller.getAddress(), "Send failed: " + e);
                 return WriteResult.FAIL;
             }
             catch (Exception ex)

@@ -69,7 +69,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
             if (isConnected())
             {
-                return Adapter.Read(buffer); ;
+                return Adapter.Read(buffer);
             }
             else
             {
