@@ -39,16 +39,14 @@ public class DitheringTool
     {
         Logging.i(TAG, "", "dither() start -------------------");
         Logging.i(TAG, "", "Get brightness information ...");
-        int[] data1 = new int[this.pixels.Length];
-        this.generateBrightnessPixelsToByteArray(data1);
+        int[] brightness = new int[this.pixels.Length];
+        this.generateBrightnessPixelsToByteArray(brightness);
         // Two error rows sized width + 1: row 0 holds error carried into the current line, row 1
         // collects error for the next line; the extra slot takes the rightward spill from the last
         // column without bounds checks.
-        float[][] your_array = new float[2][];
-        float[] my_item = new float[this.width + 1];
-        your_array[0] = my_item;
-        float[] my_item2 = new float[this.width + 1];
-        your_array[1] = my_item2;
+        float[][] errorRows = new float[2][];
+        errorRows[0] = new float[this.width + 1];
+        errorRows[1] = new float[this.width + 1];
 
         // The array starts all zero, so every bit that is not set below stays white.
         byte[] data = new byte[this.bitWidth * this.height];
@@ -60,7 +58,7 @@ public class DitheringTool
                 int r = x / this.PIXELS_BITS + (this.bitWidth * y);
                 float err;
                 // Brightness of this pixel plus the error diffused into it from earlier pixels.
-                float old = data1[x + (y * this.width)] + your_array[0][x];
+                float old = brightness[x + (y * this.width)] + errorRows[0][x];
                 // Values below 128 count as dark and set the bit, meaning a printed dot; the set
                 // bit is the most significant one for the leftmost pixel of each byte.
                 if (Math.Abs(old) < 128)
@@ -76,20 +74,20 @@ public class DitheringTool
 
                 // Floyd–Steinberg weights 7/16 right, 3/16 below-left, 5/16 below, 1/16
                 // below-right; they add up to 1 so the error is carried forward, not lost.
-                your_array[0][x + 1] += err * 7F / 16F;
+                errorRows[0][x + 1] += err * 7F / 16F;
                 if (x > 0)
                 {
-                    your_array[1][x - 1] += err * 3F / 16F;
+                    errorRows[1][x - 1] += err * 3F / 16F;
                 }
 
-                your_array[1][x] += err * 5F / 16F;
-                your_array[1][x + 1] += err / 16F;
+                errorRows[1][x] += err * 5F / 16F;
+                errorRows[1][x + 1] += err / 16F;
             }
 
             // Move the next-line errors into the current row and clear the next row before the
             // following line begins.
-            your_array[1].CopyTo(your_array[0], 0);
-            Array.Clear(your_array[1], 0, your_array[1].Length);
+            errorRows[1].CopyTo(errorRows[0], 0);
+            Array.Clear(errorRows[1], 0, errorRows[1].Length);
         }
 
         Logging.i(TAG, "", "dither() finished -------------------");
@@ -102,14 +100,14 @@ public class DitheringTool
         Logging.i(TAG, "", "generateBrightnessPixelsToByteArray() start -------------------");
         for (int j = 0; j < data.Length; j++)
         {
-            int my_r = this.pixels[j] & bitMask;
-            int my_g = (this.pixels[j] >> 8) & bitMask;
-            int my_b = (this.pixels[j] >> 16) & bitMask;
+            int red = this.pixels[j] & bitMask;
+            int green = (this.pixels[j] >> 8) & bitMask;
+            int blue = (this.pixels[j] >> 16) & bitMask;
 
             // Weighted root-mean-square of the channels taken from the low 24 bits; blue is read
             // from bits 16–23. White (255, 255, 255) gives sqrt(255²) = 255, so the result stays
             // in 0–255.
-            int tmp = (int)Math.Sqrt(0.299 * my_r * my_r + 0.587 * my_g * my_g + 0.114 * my_b * my_b);
+            int tmp = (int)Math.Sqrt(0.299 * red * red + 0.587 * green * green + 0.114 * blue * blue);
             data[j] = tmp & bitMask;
         }
 
@@ -156,7 +154,7 @@ public class DitheringTool
         Logging.i(TAG, "", "generatePrintImageCommand() start -------------------");
         // The prefix bytes and the raster header are written in this order ahead of the image
         // data.
-        byte[] cmd_1 = new byte[] { 18, 61, 1 };
+        byte[] prefixCmd = new byte[] { (byte)ALVIRIO_CMD.DC2, 61, 1 };
         // Dimensions are split into a low byte and a high byte capped at 255; a width of 832 gives
         // x = 64 and blockX = 3.
         int blockX = width / 256 > 255 ? 255 : width / 256;
@@ -165,28 +163,28 @@ public class DitheringTool
         int blockY = height / 256 > 255 ? 255 : height / 256;
         int y = height % 256;
 
-        byte[] cmd_2 = new byte[] { 29, 118, 48, 0, 0, 0, 0, 0 };
-        cmd_2[4] = (byte)x;
-        cmd_2[5] = (byte)blockX;
-        cmd_2[6] = (byte)y;
-        cmd_2[7] = (byte)blockY;
+        byte[] rasterCmd = new byte[] { (byte)ALVIRIO_CMD.GS, 118, 48, 0, 0, 0, 0, 0 };
+        rasterCmd[4] = (byte)x;
+        rasterCmd[5] = (byte)blockX;
+        rasterCmd[6] = (byte)y;
+        rasterCmd[7] = (byte)blockY;
 
         if (isCompressed)
         {
             // Sets the mode byte to flag the data as compressed; otherwise it stays 0.
-            cmd_2[3] = 64;
+            rasterCmd[3] = 64;
         }
 
-        int size = cmd_1.Length + cmd_2.Length + data.Length;
+        int size = prefixCmd.Length + rasterCmd.Length + data.Length;
         byte[] tmp = new byte[size];
         int index = 0;
 
-        Logging.i(TAG, "", "Copy cmd_1 data ...");
-        Array.Copy(cmd_1, 0, tmp, index, cmd_1.Length);
-        index = index + cmd_1.Length;
-        Logging.i(TAG, "", "Copy cmd_2 data ...");
-        Array.Copy(cmd_2, 0, tmp, index, cmd_2.Length);
-        index = index + cmd_2.Length;
+        Logging.i(TAG, "", "Copy prefix command ...");
+        Array.Copy(prefixCmd, 0, tmp, index, prefixCmd.Length);
+        index = index + prefixCmd.Length;
+        Logging.i(TAG, "", "Copy raster command ...");
+        Array.Copy(rasterCmd, 0, tmp, index, rasterCmd.Length);
+        index = index + rasterCmd.Length;
         Logging.i(TAG, "", "Copy image data ...");
         Array.Copy(data, 0, tmp, index, data.Length);
         index = index + data.Length;
@@ -230,14 +228,14 @@ public class DitheringTool
         // of 8 remains.
         end = end - 7;
 
-        int fw2;
+        int padBits;
         if (fw != 0)
         {
-            fw2 = 8 - fw;
+            padBits = 8 - fw;
         }
         else
         {
-            fw2 = 0;
+            padBits = 0;
         }
 
         int i = width * row;
@@ -293,7 +291,7 @@ public class DitheringTool
             i = i + 8;
         }
 
-        if (fw2 > 0)
+        if (padBits > 0)
         {
             int tk = 0;
             // Restore the true end and pack the remaining pixels one bit at a time.
@@ -312,9 +310,9 @@ public class DitheringTool
                 i++;
             }
 
-            // Left-align the leftover bits; with 3 pixels left, fw2 = 5 and the bits move to the
-            // top of the byte.
-            tk = tk << fw2;
+            // Left-align the leftover bits; with 3 pixels left, padBits = 5 and the bits move to
+            // the top of the byte.
+            tk = tk << padBits;
             rowData[index] = (byte)(tk & 0xff);
         }
 
