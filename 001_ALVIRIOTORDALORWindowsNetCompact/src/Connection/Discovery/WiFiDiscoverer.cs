@@ -31,7 +31,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 		private List<DiscoveredPrinter> _discoveredPrinterList;
 
 		private System.Threading.Thread workerThread;
-		private ReseiveStopMonitor monitor;
+		private ReceiveStopMonitor monitor;
 
 		// プリンタへ送信するパケット
 		byte[] DISCOVERY_REQUEST = new byte[10+3] 
@@ -164,7 +164,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 							{
 								if (socket.Available > 0)
 								{
-									EndPoint receiveEP = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+									EndPoint receiveEP = new IPEndPoint(IPAddress.Any, 0);
 									byte[] response = new byte[socket.Available];
 
 									try
@@ -244,14 +244,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 				return match;
 			}
 
-			private DiscoveredPrinter getDiscoveredPrinter(IPAddress adress, byte[] data)
+			private DiscoveredPrinter getDiscoveredPrinter(IPAddress address, byte[] data)
 			{
-				bool catchException = false;
+				bool incomplete = false;
 
 				String modelName = "";
-				String macAdress = "";
+				String macAddress = "";
 				String serialNumber = "";
-				String ipAddress = adress.ToString();
+				String ipAddress = address.ToString();
 
 				// The check "MAX - 1 < Length" means index MAX - 1 exists. The model name is bytes
 				// 57..88, at most 32 characters, with zero bytes dropped; an all-zero name fails
@@ -265,11 +265,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 							modelName += (char)data[i];
 						}
 					}
-					if (modelName.Length == 0) catchException = true;
+					if (modelName.Length == 0) incomplete = true;
 				}
 				else
 				{
-					catchException = true;
+					incomplete = true;
 				}
 
 				if (WiFiDiscoverer.MAC_ADDRESS_MAX - 1 < data.Length)
@@ -281,18 +281,18 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 					{
 						if (i % 2 == 1 || i == WiFiDiscoverer.MAC_ADDRESS_MAX-1)
 						{
-							macAdress += (char)data[i];
+							macAddress += (char)data[i];
 						}
 						else
 						{
-							macAdress += (char)data[i];
-							macAdress += ':';
+							macAddress += (char)data[i];
+							macAddress += ':';
 						}
 					}
 				}
 				else
 				{
-					catchException = true;
+					incomplete = true;
 				}
 
 				if (WiFiDiscoverer.SERIAL_NUMBER_MAX - 1 < data.Length)
@@ -306,11 +306,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 				}
 				else
 				{
-					catchException = true;
+					incomplete = true;
 				}
 
 
-				if(catchException)
+				if(incomplete)
 				{
 					Logging.e(WiFiDiscoverer.TAG, "", "can't get DiscoveredPrinter information");
 					// Any missing field rejects the whole response. The caller swallows this, so a
@@ -318,13 +318,13 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 					throw new Exception();
 				}
 
-				DiscoveredPrinter discoveredPrinter = new DiscoveredPrinter(modelName, PrinterInterface.PRN_IF_TCP, ipAddress, macAdress, serialNumber);
+				DiscoveredPrinter discoveredPrinter = new DiscoveredPrinter(modelName, PrinterInterface.PRN_IF_TCP, ipAddress, macAddress, serialNumber);
 
 				return discoveredPrinter;
 			}
 		}
 
-		private class ReseiveStopMonitor
+		private class ReceiveStopMonitor
 		{
 			private volatile bool _shouldStop;
 
@@ -332,7 +332,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 			private FinishEventHandler _finishEventHandlerMethod;
 			private List<SendAndReceiveTask> _taskList;
 
-			public ReseiveStopMonitor(int timeout, FinishEventHandler finishEvent, List<SendAndReceiveTask> taskList)
+			public ReceiveStopMonitor(int timeout, FinishEventHandler finishEvent, List<SendAndReceiveTask> taskList)
 			{
 				_timeout_msec = timeout;
 				_finishEventHandlerMethod = null;
@@ -340,9 +340,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 				_taskList = taskList;
 			}
 
-			~ReseiveStopMonitor()
+			~ReceiveStopMonitor()
 			{
-				Logging.d(WiFiDiscoverer.TAG, "", "ReseiveStopMonitor dispose");
+				Logging.d(WiFiDiscoverer.TAG, "", "ReceiveStopMonitor dispose");
 			}
 
 			public void requestStop()
@@ -356,9 +356,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 				long timebase = PrinterManager.CurrentTimeMillis();
 				// Polls at one hundredth of the total time. For example, 3000 ms times 2 retries
 				// gives 6000 ms and 60 ms sleeps; below 100 ms the sleep is 0 and only yields.
-				int intervel = _timeout_msec / 100;
+				int interval = _timeout_msec / 100;
 
-				bool appearException = false;
+				bool timedOut = false;
 				try
 				{
 					while (true)
@@ -372,11 +372,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 						if (timebase + _timeout_msec < PrinterManager.CurrentTimeMillis())
 						{
 							// 探索終了
-							appearException = true;
+							timedOut = true;
 							break;
 						}
 						// 一定間隔待機
-						System.Threading.Thread.Sleep(intervel);
+						System.Threading.Thread.Sleep(interval);
 					}
 				}
 				catch (Exception)
@@ -397,7 +397,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 					if (_finishEventHandlerMethod != null)
 					{
 						// タイムアウトしたことを通達する
-						_finishEventHandlerMethod(new FinishEventArgs(appearException));
+						_finishEventHandlerMethod(new FinishEventArgs(timedOut));
 					}
 					_finishEventHandlerMethod = null;
 				}
@@ -430,20 +430,20 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 			_discoveredPrinterList.Clear();
 
 			PrinterDiscoveryEventHandler printerDiscoveryMethod = new PrinterDiscoveryEventHandler(onDiscovery);
-			List<IPAddress> broadcastIPaddressList = getBroadcastAdressList();
+			List<IPAddress> broadcastAddressList = getBroadcastAddressList();
 			List<SendAndReceiveTask> taskList = new List<SendAndReceiveTask>();
 
-			foreach (IPAddress item in broadcastIPaddressList)
+			foreach (IPAddress item in broadcastAddressList)
 			{
 				SendAndReceiveTask task = new SendAndReceiveTask(printerDiscoveryMethod, item, _timeout_msec, _retry);
 				taskList.Add(task);
-				System.Threading.Thread searhTread = new System.Threading.Thread(task.DoWork);
-				searhTread.Start();
+				System.Threading.Thread searchThread = new System.Threading.Thread(task.DoWork);
+				searchThread.Start();
 			}
 
 			FinishEventHandler finishMethod = new FinishEventHandler(onFinish);
 
-			monitor = new ReseiveStopMonitor(_timeout_msec * _retry, finishMethod, taskList);
+			monitor = new ReceiveStopMonitor(_timeout_msec * _retry, finishMethod, taskList);
 			workerThread = new System.Threading.Thread(monitor.DoWork);
 			workerThread.Start();
 		}
@@ -470,7 +470,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 			return _discoveredPrinterList;
 		}
 
-		private List<IPAddress> getBroadcastAdressList()
+		private List<IPAddress> getBroadcastAddressList()
 		{
 			List<IPAddress> list = new List<IPAddress>();
 			// The setting, when given, is the one address the request goes to (127.0.0.1 for a
