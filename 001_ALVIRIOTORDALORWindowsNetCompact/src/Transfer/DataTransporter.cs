@@ -260,7 +260,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
 
 
-                if (Logging.getupLogLevel() >= 3)
+                if (Logging.getLogLevel() >= 3)
                 {
                     StringBuilder sb = new StringBuilder();
 
@@ -348,7 +348,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     controller.setWriteTimeout(timeout);
 
 
-                    if (Logging.getupLogLevel() >= 3)
+                    if (Logging.getLogLevel() >= 3)
                     {
                         Logging.d(TAG, getClientAddress(), "data to sent: " + printBytes(data, 0, data.Length));
                     }

@@ -113,7 +113,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// <summary>
         /// Returns the same number that setupLogLevel accepts, 0 to 3.
         /// </summary>
-        public static int getupLogLevel()
+        public static int getLogLevel()
         {
             i(TAG, "", "Get  log level. ");
             // Get the log level
@@ -157,9 +157,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         private static string generateInfoWithFormat(Level level, int id, String address, String tag, String s)
         {
             CultureInfo cultureInfo = new CultureInfo(CultureInfo.CurrentCulture.Name);
-            String s2 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", cultureInfo);
+            String timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", cultureInfo);
             StringBuilder builder = new StringBuilder();
-            builder.Append(s2);
+            builder.Append(timestamp);
             builder.Append("(");
             builder.Append(Environment.TickCount.ToString());
             builder.Append(")");
@@ -220,7 +220,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         {    //Failed to Change logfile 
                             // If rotation fails, queued messages are dropped rather than written
                             // to the full file.
-                            _logMessageQueue.Clear();   //Delete the LogQuueue.
+                            _logMessageQueue.Clear();   //Delete the log queue.
                             return;
                         }
                     }

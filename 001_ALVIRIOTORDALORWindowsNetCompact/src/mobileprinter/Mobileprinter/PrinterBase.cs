@@ -402,7 +402,7 @@ namespace mobileprinter.Mobileprinter
             {
                 // The hex dump is built only at log level 2 or higher. It shows at most
                 // debugDispSize bytes, with "..." added when the data is longer.
-                if (Logging.getupLogLevel() >= 2)
+                if (Logging.getLogLevel() >= 2)
                 {
                     System.Text.StringBuilder dbgSb = new System.Text.StringBuilder();
                     int dispSize = encoded.Length > debugDispSize ? debugDispSize : encoded.Length;
