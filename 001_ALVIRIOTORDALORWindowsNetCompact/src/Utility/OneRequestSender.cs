@@ -24,8 +24,8 @@ public class OneRequestSender
     /// <returns>byte array if success, null otherwise</returns>
     public static byte[] sendOneRequest(string addr, int port, byte[] data, int readSize, int timeout)
     {
-        TcpClient p = null;
-        NetworkStream cliStrm = null;
+        TcpClient client = null;
+        NetworkStream stream = null;
 
         // A readSize of zero or less falls back to a 256-byte buffer; a single Read fills it, so
         // longer replies are cut off.
@@ -40,15 +40,15 @@ public class OneRequestSender
         {
             Logging.d(TAG, addr, "Open one request connection.");
 
-            p = new TcpClient();
+            client = new TcpClient();
             // IPAddress.Parse accepts only a numeric address; a host name throws FormatException,
             // which is not caught here.
-            p.Connect(new IPEndPoint(IPAddress.Parse(addr), port));
+            client.Connect(new IPEndPoint(IPAddress.Parse(addr), port));
 
-            cliStrm = p.GetStream();
-            if (cliStrm.CanWrite)
+            stream = client.GetStream();
+            if (stream.CanWrite)
             {
-                cliStrm.Write(data, 0, data.Length);
+                stream.Write(data, 0, data.Length);
             }
             else
             {
@@ -60,9 +60,9 @@ public class OneRequestSender
             // first chunk that arrives is read.
             while (true)
             {
-                if (cliStrm.DataAvailable)
+                if (stream.DataAvailable)
                 {
-                    n = cliStrm.Read(buffer, 0, buffer.Length);
+                    n = stream.Read(buffer, 0, buffer.Length);
                     break;
                 }
 
@@ -101,17 +101,17 @@ public class OneRequestSender
         {
             // The stream and the client are closed on every path, including after the early null
             // return.
-            if (cliStrm != null)
+            if (stream != null)
             {
-                cliStrm.Close();
-                cliStrm.Dispose();
-                cliStrm = null;
+                stream.Close();
+                stream.Dispose();
+                stream = null;
             }
 
-            if (p != null)
+            if (client != null)
             {
                 Logging.d(TAG, addr, "Close one request connection.");
-                p.Close();
+                client.Close();
             }
         }
 
