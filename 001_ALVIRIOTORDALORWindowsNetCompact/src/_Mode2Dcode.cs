@@ -20,9 +20,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// The printer is read only for QR modes and unknown values, so mPrinter must be non-null
         /// for those; other modes never touch it.
         /// </summary>
-        public _Mode2Dcode(Mode2Dcode m2d, mobileprinter.Mobileprinter.PrinterBase mPrinter)
+        public _Mode2Dcode(Mode2Dcode mode, mobileprinter.Mobileprinter.PrinterBase mPrinter)
         {
-            switch (m2d)
+            switch (mode)
             {
                 // Both QR models share the limit of the given printer, e.g. 1725 bytes on MP_B20.
                 case Mode2Dcode.MODE_2DCODE_QR_CODE_MODEL1:

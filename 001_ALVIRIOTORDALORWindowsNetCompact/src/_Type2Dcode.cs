@@ -19,9 +19,9 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
     public GenerateCmd generateCmd;
 
-    public _Type2Dcode(Type2Dcode T2D, mobileprinter.Mobileprinter.PrinterBase mPrinter)
+    public _Type2Dcode(Type2Dcode type, mobileprinter.Mobileprinter.PrinterBase mPrinter)
     {
-      switch (T2D)
+      switch (type)
             {
             case Type2Dcode.TYPE_2DCODE_QR_CODE:
                 generateCmd =  new GenerateCmd(generateCmd_QR);
@@ -82,11 +82,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 	/// </summary>
 	public byte[] generateCmd_QR(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
         List<byte> cmd = new List<byte>();
-        cmd.Add(0x12); // prefix
+        cmd.Add((byte)ALVIRIO_CMD.DC2); // prefix
         cmd.Add(0x3b); // prefix
 
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_QR_CODE, moduleSize));
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x01);
 
@@ -140,11 +140,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             throw new PrinterException(ErrorCode.ERR_PARAM, "moduleSize is invalid: " + moduleSize);
         }
 
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x6e);
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_PDF417, moduleSize));
 
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x6f);
         // Module height must be 2 to 127 inclusive.
         if (moduleHeight < 2 || 127 < moduleHeight)
@@ -153,7 +153,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         }
         cmd.Add((byte)moduleHeight);
 
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x00);
 
@@ -205,19 +205,19 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
         // Rows and columns come from _Mode2Dcode for this mode, so the row and col arguments are
         // not used here.
-        _Mode2Dcode m2DcodeAdj = new _Mode2Dcode(mode2Dcode, mPrinter);
+        _Mode2Dcode dataMatrixMode = new _Mode2Dcode(mode2Dcode, mPrinter);
         
-        cmd.Add(0x12); // prefix
+        cmd.Add((byte)ALVIRIO_CMD.DC2); // prefix
         cmd.Add(0x3b); // prefix
 
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_DATA_MATRIX, moduleSize));
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x02);
 		
         cmd.Add(0x00);
-        cmd.Add((byte)m2DcodeAdj.getRow());
-        cmd.Add((byte)m2DcodeAdj.getCol());
+        cmd.Add((byte)dataMatrixMode.getRow());
+        cmd.Add((byte)dataMatrixMode.getCol());
 
         cmd.Add((byte)(data.Length % 256));
         cmd.Add((byte)(data.Length / 256));
@@ -233,7 +233,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 	public byte[] generateCmd_MAXI(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
         List<byte>  cmd = new List<byte>();
         
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x03);
 		
@@ -308,11 +308,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         
         List<byte> cmd = new List<byte>();
 
-        cmd.Add(0x12); // prefix
+        cmd.Add((byte)ALVIRIO_CMD.DC2); // prefix
         cmd.Add(0x3b); // prefix
 
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_GS1_STACKED, moduleSize));
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x04);
 
@@ -334,11 +334,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         
         List<byte> cmd = new List<byte>();
 
-        cmd.Add(0x12); // prefix
+        cmd.Add((byte)ALVIRIO_CMD.DC2); // prefix
         cmd.Add(0x3b); // prefix
 
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_GS1_OMNI_DIRECTIONAL, moduleSize));
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x04);
 
@@ -368,11 +368,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         
         List<byte> cmd = new List<byte>();
         
-        cmd.Add(0x12); // prefix
+        cmd.Add((byte)ALVIRIO_CMD.DC2); // prefix
         cmd.Add(0x3b); // prefix
 
         cmd.Add((byte)getModuleSize(Type2Dcode.TYPE_2DCODE_GS1_EXPANDED_STACKED, moduleSize));
-        cmd.Add(0x1d);
+        cmd.Add((byte)ALVIRIO_CMD.GS);
         cmd.Add(0x70);
         cmd.Add(0x04);
 

@@ -19,11 +19,11 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// Unknown symbology values fall to the default branch and get the UPC-A settings, so a bad
         /// enum value is never rejected here.
         /// </summary>
-        public _TypeBarcode(TypeBarcode TB, ModuleWidthBarcode moduleWidth)
+        public _TypeBarcode(TypeBarcode type, ModuleWidthBarcode moduleWidth)
         {
             // Each numeric symbology accepts one byte less than its full length as well as the
             // full length, for example UPC-A takes 11 or 12 digits.
-            switch (TB) {
+            switch (type) {
                 case TypeBarcode.TYPE_BARCODE_UPC_A:
                     mValue = 'A';
                     strategy = Strategy.NUMBERS_checkDataValidity;
@@ -58,7 +58,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 case TypeBarcode.TYPE_BARCODE_CODE39:
                     mValue = 'E';
-                    strategy = Strategy.CHARACTERS1_checkDataValidity;
+                    strategy = Strategy.CODE39_checkDataValidity;
                     dataSizeMin = 1;
                     dataSizeMax = 150;
                     moduleHeightMin = 1;
@@ -74,7 +74,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 case TypeBarcode.TYPE_BARCODE_CODABAR:
                     mValue = 'G';
-                    strategy = Strategy.CHARACTERS4_checkDataValidity;
+                    strategy = Strategy.CODABAR_checkDataValidity;
                     dataSizeMin = 3;
                     dataSizeMax = 150;
                     moduleHeightMin = 1;
@@ -82,7 +82,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 case TypeBarcode.TYPE_BARCODE_CODE128:
                     mValue = 'I';
-                    strategy = Strategy.CHARACTERS3_checkDataValidity;
+                    strategy = Strategy.CODE128_checkDataValidity;
                     dataSizeMin = 2;
                     dataSizeMax = 150;
                     moduleHeightMin = 1;
@@ -90,7 +90,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 case TypeBarcode.TYPE_BARCODE_CODE93:
                     mValue = 'H';
-                    strategy = Strategy.CHARACTERS2_checkDataValidity;
+                    strategy = Strategy.CODE93_checkDataValidity;
                     dataSizeMin = 1;
                     dataSizeMax = 150;
                     moduleHeightMin = 1;
@@ -143,7 +143,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 case TypeBarcode.TYPE_BARCODE_GS1_EXPANDED:
                     mValue = 'N';
-                    strategy = Strategy.CHARACTERS5_checkDataValidity;
+                    strategy = Strategy.GS1_EXPANDED_checkDataValidity;
                     dataSizeMin = 2;
                     dataSizeMax = 255;
                     // With 34 * width, any width enum value of 8 or more gives a minimum above the
@@ -153,7 +153,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     break;
                 default:
                     mValue = 'A';
-                    strategy = Strategy.NUMBERS_checkDataValidity; ;
+                    strategy = Strategy.NUMBERS_checkDataValidity;
                     dataSizeMin = 11;
                     dataSizeMax = 12;
                     moduleHeightMin = 1;
@@ -215,7 +215,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// <summary>
         /// Accepts digits, upper-case letters and space $ % + - . / only; lower case is rejected.
         /// </summary>
-        static public bool CHARACTERS1_checkDataValidity(byte[] data)
+        static public bool CODE39_checkDataValidity(byte[] data)
         {
             foreach (byte b in data) {
                 if (' ' != b && '$' != b && '%' != b && '+' != b && '-' != b && '.' != b && '/' != b
@@ -234,7 +234,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// <summary>
         /// Accepts any 7-bit byte, 0 through 127.
         /// </summary>
-        static public bool CHARACTERS2_checkDataValidity(byte[] data)
+        static public bool CODE93_checkDataValidity(byte[] data)
         {
             foreach (byte b in data) {
                 if (b > 127) {
@@ -248,7 +248,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// <summary>
         /// Accepts every byte, so any content passes and only the length check limits the data.
         /// </summary>
-        static public bool CHARACTERS3_checkDataValidity(byte[] data)
+        static public bool CODE128_checkDataValidity(byte[] data)
         {
             return true;
         }
@@ -257,7 +257,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// Requires a start and a stop character from A to D with digits or + . / : $ - between
         /// them. An empty array throws on data[0], which the minimum length of 3 normally prevents.
         /// </summary>
-        static public bool CHARACTERS4_checkDataValidity(byte[] data)
+        static public bool CODABAR_checkDataValidity(byte[] data)
         {
 
             int i = 0;
@@ -290,7 +290,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// Accepts space to '"', '%' to '?', A to Z, '_' and 'a' to '{'; '#', '$', '@' and '[' to
         /// '^' other than '_' are rejected.
         /// </summary>
-        static public bool CHARACTERS5_checkDataValidity(byte[] data)
+        static public bool GS1_EXPANDED_checkDataValidity(byte[] data)
 
         {
             foreach (byte b in data) {
