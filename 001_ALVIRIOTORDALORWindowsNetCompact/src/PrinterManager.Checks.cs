@@ -55,7 +55,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             }
         }
 
-        private void checkRangePrinterInfomation(PrinterInformation prnInfo)
+        private void checkRangePrinterInformation(PrinterInformation prnInfo)
         {
             checkMember(prnInfo, "PrinterInformation is invalid: ");
         }
@@ -65,7 +65,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             checkMember(rotate, "rotate is invalid: ");
         }
 
-        private void checkRangeRotate_BC(Rotate rotate)
+        private void checkRangeRotateBarcode(Rotate rotate)
         {
             checkMember(rotate, "rotate is invalid: ");
             if (!mPrinter.BARCODE_ROTATE_CAPABILITY && rotate != Rotate.ROTATE_CURRENT && rotate != Rotate.ROTATE_NONE)

@@ -24,7 +24,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_OFFLINE);
 
                 checkNull(prnInfo, ErrorCode.ERR_PARAM, "PrinterInformation is empty!");
-                checkRangePrinterInfomation(prnInfo);
+                checkRangePrinterInformation(prnInfo);
                 checkMonitoring();
 
                 byte[] respRawBytes = handlePrinterInformationSending(prnInfo);
@@ -68,7 +68,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_OFFLINE);
 
                 checkNull(prnInfo, ErrorCode.ERR_PARAM, "PrinterInformation is empty!");
-                checkRangePrinterInfomation(prnInfo);
+                checkRangePrinterInformation(prnInfo);
                 checkMonitoring();
 
                 _PrinterInformation _prnInfo = new _PrinterInformation(prnInfo);
@@ -112,7 +112,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 assertConnection(CHECK_OFFLINE);
 
                 checkNull(prnInfo, ErrorCode.ERR_PARAM, "PrinterInformation is empty!");
-                checkRangePrinterInfomation(prnInfo);
+                checkRangePrinterInformation(prnInfo);
                 checkMonitoring();
 
                 _PrinterInformation _prnInfo = new _PrinterInformation(prnInfo);
@@ -192,7 +192,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     throw new PrinterException(ErrorCode.ERR_ACCESS, err_msg);
                 }
 
-                byte cur_cmd = recvRawBuff[1];
+                byte continuationMarker = recvRawBuff[1];
 
                 // Drop the second byte, the continuation marker, so each block keeps its first
                 // byte and then its payload. A block shorter than 3 bytes is returned unchanged.
@@ -202,7 +202,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 // Keep reading while the second byte of the latest block is 65; that byte marks
                 // that another block follows. A block shorter than 3 bytes ends the loop as a
                 // failure.
-                while (cur_cmd == 65)
+                while (continuationMarker == 65)
                 {
                     // Snapshot of the collected data, used as the left part when the next block is
                     // appended.
@@ -222,7 +222,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                             break;
                         }
 
-                        cur_cmd = nextArray[1];
+                        continuationMarker = nextArray[1];
 
                         nextArray = removeRespContinue(nextArray);
 
@@ -254,7 +254,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     string err_msg = "Fail to get PrinterInformation and Canceled!";
                     Logging.e(TAG, clientAddress, err_msg);
 
-                    byte[] byteArray4Cancel = new byte[] { 24 };
+                    byte[] byteArray4Cancel = new byte[] { (byte)ALVIRIO_CMD.CAN };
 
                     write(byteArray4Cancel, 0, mWriteTimeout, true);
                     throw new PrinterException(ErrorCode.ERR_ACCESS, err_msg);

@@ -38,7 +38,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     "rotate is empty!");
 
                 //Range checking
-                checkRangeRotate_BC(rotate);
+                checkRangeRotateBarcode(rotate);
                 // ROTATE_CURRENT means "keep the printer's present setting", so nothing is
                 // written. The method still returns normally and logs a warning instead.
                 if (rotate == Rotate.ROTATE_CURRENT)
@@ -93,7 +93,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 //Method support check
                 if (!mPrinter.PAGEMODE_CAPABILITY)
                 {
-                    throw new PrinterException(ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
+                    throw new PrinterException(ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
                 }
 
                 Logging.i(TAG, clientAddress, "printPageModeRectangle() start --------------------");
@@ -113,32 +113,32 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 // width. For example, thickness 40 needs a width of at least 80.
                 if (width < thickness * 2)
                 {
-                    string a = "width or thickness is invalid: " + width + ", " + thickness;
-                    Logging.w(TAG, clientAddress, a);
-                    throw new PrinterException(ErrorCode.ERR_PARAM, a);
+                    string message = "width or thickness is invalid: " + width + ", " + thickness;
+                    Logging.w(TAG, clientAddress, message);
+                    throw new PrinterException(ErrorCode.ERR_PARAM, message);
                 }
                 // The same rule applies vertically: two borders must fit in the height, so
                 // thickness 40 needs a height of at least 80.
                 if (height < thickness * 2)
                 {
-                    string a = "height or thickness is invalid: " + height + ", " + thickness;
-                    Logging.w(TAG, clientAddress, a);
-                    throw new PrinterException(ErrorCode.ERR_PARAM, a);
+                    string message = "height or thickness is invalid: " + height + ", " + thickness;
+                    Logging.w(TAG, clientAddress, message);
+                    throw new PrinterException(ErrorCode.ERR_PARAM, message);
                 }
                 // The rectangle must stay inside the 2400-dot page area. For example, startX 2395
                 // with the minimum width 4 ends at 2399, which is accepted; a width of 6 at that
                 // start is rejected.
                 if (startX + width > PrinterBase.RECTANGLE_DOT_MAX)
                 {
-                    string a = "startX or width is invalid: " + startX + ", " + width;
-                    Logging.w(TAG, clientAddress, a);
-                    throw new PrinterException(ErrorCode.ERR_PARAM, a);
+                    string message = "startX or width is invalid: " + startX + ", " + width;
+                    Logging.w(TAG, clientAddress, message);
+                    throw new PrinterException(ErrorCode.ERR_PARAM, message);
                 }
                 if (startY + height > PrinterBase.RECTANGLE_DOT_MAX)
                 {
-                    string a = "startY or height is invalid: " + startY + ", " + height;
-                    Logging.w(TAG, clientAddress, a);
-                    throw new PrinterException(ErrorCode.ERR_PARAM, a);
+                    string message = "startY or height is invalid: " + startY + ", " + height;
+                    Logging.w(TAG, clientAddress, message);
+                    throw new PrinterException(ErrorCode.ERR_PARAM, message);
                 }
                 Logging.i(TAG, clientAddress, string.Format("Print rectangle: startX = {0:d}, startY = {1:d}, width = {2:d}, height = {3:d}, thicknes = {4:d}", startX, startY, width, height, thickness));
 
@@ -241,10 +241,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         if ((type != CharacterType.CHAR_TYPE_FONT_A)
                             && (type != CharacterType.CHAR_TYPE_FONT_B))
                         {
-                            string a = "type is invalid: " + type;
-                            Logging.e(TAG, clientAddress, a);
+                            string message = "type is invalid: " + type;
+                            Logging.e(TAG, clientAddress, message);
                             throw new PrinterException(
-                                                    ErrorCode.ERR_PARAM, a);
+                                                    ErrorCode.ERR_PARAM, message);
                         }
                     }
 
@@ -261,10 +261,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                             && (verticalScale != CharacterScale.CHAR_SCALE_X7)
                             && (verticalScale != CharacterScale.CHAR_SCALE_X8))
                         {
-                            string a = "verticalScale is invalid: " + verticalScale;
-                            Logging.e(TAG, clientAddress, a);
+                            string message = "verticalScale is invalid: " + verticalScale;
+                            Logging.e(TAG, clientAddress, message);
                             throw new PrinterException(
-                                                    ErrorCode.ERR_PARAM, a);
+                                                    ErrorCode.ERR_PARAM, message);
                         }
                     }
 
@@ -279,10 +279,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                             && (horizontalScale != CharacterScale.CHAR_SCALE_X7)
                             && (horizontalScale != CharacterScale.CHAR_SCALE_X8))
                         {
-                            string a = "horizontalScale is invalid: " + horizontalScale;
-                            Logging.e(TAG, clientAddress, a);
+                            string message = "horizontalScale is invalid: " + horizontalScale;
+                            Logging.e(TAG, clientAddress, message);
                             throw new PrinterException(
-                                                    ErrorCode.ERR_PARAM, a);
+                                                    ErrorCode.ERR_PARAM, message);
                         }
                     }
 
@@ -292,10 +292,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         if (((int)underline < 0)
                             || ((int)underline > 2))
                         {
-                            string a = "underline is invalid: " + underline;
-                            Logging.e(TAG, clientAddress, a);
+                            string message = "underline is invalid: " + underline;
+                            Logging.e(TAG, clientAddress, message);
                             throw new PrinterException(
-                                                    ErrorCode.ERR_PARAM, a);
+                                                    ErrorCode.ERR_PARAM, message);
                         }
                     }
 
@@ -570,7 +570,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 //Method support check
                 if (!mPrinter.PAGEMODE_CAPABILITY)
                 {
-                    throw new PrinterException(ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
+                    throw new PrinterException(ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
                 }
 
                 Logging.i(TAG, clientAddress, "selectPageMode() start --------------------");
@@ -626,10 +626,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                         break;
 
                     default:
-                        string a = "direction is invalid: " + direction;
-                        Logging.e(TAG, clientAddress, a);
+                        string message = "direction is invalid: " + direction;
+                        Logging.e(TAG, clientAddress, message);
                         throw new PrinterException(
-                                                ErrorCode.ERR_PARAM, a);
+                                                ErrorCode.ERR_PARAM, message);
                 }
             }
             catch (PrinterException e)
@@ -658,7 +658,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 //Method support check
                 if (!mPrinter.PAGEMODE_CAPABILITY)
                 {
-                    throw new PrinterException(ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
+                    throw new PrinterException(ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
                 }
 
                 Logging.i(TAG, clientAddress, "printPageModeData() start --------------------");
@@ -745,7 +745,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 //Method support check
                 if (!mPrinter.PAGEMODE_CAPABILITY)
                 {
-                    throw new PrinterException(ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
+                    throw new PrinterException(ErrorCode.ERR_UNSUPPORTED_METHOD, "An unsupported method was specified.");
                 }
 
                 Logging.i(TAG, clientAddress, "setPageModeVerticalPosition() start --------------------");

@@ -749,32 +749,28 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 
         public void SetWriteBufferSize(int writeBufferSizeByte)
         {
-            int tmpWBuffSize = 0;
-
             try
             {
-                tmpWBuffSize = writeBufferSizeByte;
-
                 // Sizes outside MIN_WRITE_BUFFER_SIZE to MAX_WRITE_BUFFER_SIZE are clamped with a
                 // warning, never rejected.
-                if (tmpWBuffSize < MIN_WRITE_BUFFER_SIZE)
+                if (writeBufferSizeByte < MIN_WRITE_BUFFER_SIZE)
                 {
-                    tmpWBuffSize = MIN_WRITE_BUFFER_SIZE;
+                    writeBufferSizeByte = MIN_WRITE_BUFFER_SIZE;
                     Logging.w(TAG, clientAddress, "Write buffer size is smaller than MIN_WRITE_BUFFER_SIZE. "
                             + "Set write buffer size to minimum.");
                 }
-                else if (tmpWBuffSize > MAX_WRITE_BUFFER_SIZE)
+                else if (writeBufferSizeByte > MAX_WRITE_BUFFER_SIZE)
                 {
-                    tmpWBuffSize = MAX_WRITE_BUFFER_SIZE;
+                    writeBufferSizeByte = MAX_WRITE_BUFFER_SIZE;
                     Logging.w(TAG, clientAddress, "Write buffer size is larget than MAX_WRITE_BUFFER_SIZE. "
                             + "Set write buffer size to maximum.");
                 }
 
-                Logging.i(TAG, clientAddress, "Set write buffer size to " + tmpWBuffSize);
+                Logging.i(TAG, clientAddress, "Set write buffer size to " + writeBufferSizeByte);
 
                 // The field is assigned only after clamping, so mWriteBufferSize always stays
                 // within the bounds.
-                this.mWriteBufferSize = tmpWBuffSize;
+                this.mWriteBufferSize = writeBufferSizeByte;
             }
             catch (PrinterException e)
             {

@@ -249,8 +249,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                                 try
                                 {
                                     // Port 9100 is fixed; only the address comes from the caller.
-                                    int wifi_port = 9100;
-                                    Connector wifiConnector = new WiFiConnector(address, wifi_port, printerModel, mWriteBufferSize);
+                                    Connector wifiConnector = new WiFiConnector(address, 9100, printerModel, mWriteBufferSize);
 
                                     transporter = new WiFiDataTransporter(wifiConnector.connect(), socketKeepingTime);
 
@@ -734,10 +733,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
                 // The monitor thread gets up to 300 waits of 10 ms, about 3 seconds, to start; the
                 // wait ends early if the link drops.
-                int tmp = SOCKET_KEEPING_TIMEOUT_MAXIMUM;
-                while (!transporter.isMonitoring() && transporter.isConnected() && tmp > 0)
+                int waits = 300;
+                while (!transporter.isMonitoring() && transporter.isConnected() && waits > 0)
                 {
-                    tmp--;
+                    waits--;
                     System.Threading.Thread.Sleep(10);
                 }
                 checkMonitoring();
