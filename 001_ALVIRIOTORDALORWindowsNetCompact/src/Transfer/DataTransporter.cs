@@ -46,7 +46,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         public abstract void registerStatusUpdateListener(StatusCallbackHandler listener);
         public abstract void startReceivingAndMonitoringThread();
         public abstract void setResponseTimeout(int timeout);
-        public abstract byte[] copyFromRingAndUpdatePointer(int timeout);
+        public abstract byte[] copyFromRingAndUpdatePointer(int length);
         public abstract int getReadSize();
 
         public DataTransporter(Controller controller)

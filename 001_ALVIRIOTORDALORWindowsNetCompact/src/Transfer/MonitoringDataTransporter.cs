@@ -205,14 +205,14 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 }
 
                 // Also analyze status information from the received data...
-                for (int i = current; i + 8 <= current + totalSize; )
+                for (int i = current; i + PrinterStatus.ASBINFO_SIZE <= current + totalSize; )
                 {
                     PrinterStatus updated = PrinterStatus.parsePrinterStatus(getClientAddress(), bufferRing, 
-                            i % BUFFER_SIZE, 8);
+                            i % BUFFER_SIZE, PrinterStatus.ASBINFO_SIZE);
                     if (updated != null)
                     {
                         updateStatus(updated);
-                        i += 8;
+                        i += PrinterStatus.ASBINFO_SIZE;
                     }
                     else
                     {
@@ -265,17 +265,17 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
             {
                 // Copying stops at the write pointer unless the ring is full, so the result can be
                 // shorter than length, or empty.
-                byte[] ret2 = new byte[length];
+                byte[] copied = new byte[length];
 
                 int i;
-                for (i = 0; i < ret2.Length; i++)
+                for (i = 0; i < copied.Length; i++)
                 {
                     int cursor = (start + i) % BUFFER_SIZE;
                     if ((!catchUpWithReadPointer) && (cursor == read_buffer_write_pointer))
                     {
                         break;
                     }
-                    ret2[i] = bufferRing[cursor];
+                    copied[i] = bufferRing[cursor];
                 }
                 if (updatePointer)
                 {
@@ -284,7 +284,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                     read_buffer_read_pointer = (read_buffer_read_pointer + i) % BUFFER_SIZE;
                     catchUpWithReadPointer = false;
                 }
-                ret = Arrays.copyOfRange(ret2, 0, i);
+                ret = Arrays.copyOfRange(copied, 0, i);
             }
             return ret;
         }
