@@ -77,7 +77,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj == (object) this)
+            if (obj == this)
             {
                 return true;
             }

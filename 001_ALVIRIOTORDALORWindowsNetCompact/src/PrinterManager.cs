@@ -74,7 +74,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// </summary>
         private string clientAddress = "";
 
-        private mobileprinter.Mobileprinter.PrinterBase mPrinter;
+        private PrinterBase mPrinter;
         private StatusCallbackHandler autoStatusUpdateListener = null;
 
         public CharacterSet codePage;
@@ -186,10 +186,10 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 switch (printerModel)
                 {
                     case PrinterModel.PRN_MODEL_MP_A40:
-                        mPrinter = new mobileprinter.Mobileprinter.MP_A40(printerInterface);
+                        mPrinter = new MP_A40(printerInterface);
                         break;
                     case PrinterModel.PRN_MODEL_MP_B30:
-                        mPrinter = new mobileprinter.Mobileprinter.MP_B30(printerInterface);
+                        mPrinter = new MP_B30(printerInterface);
                         break;
                     case PrinterModel.PRN_MODEL_MP_B20:
                         // MP_B20 is accepted only over Bluetooth or USB; a TCP request fails with
@@ -200,7 +200,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                             Logging.e(TAG, clientAddress, msg);
                             throw new PrinterException(ErrorCode.ERR_PARAM, msg);
                         }
-                        mPrinter = new mobileprinter.Mobileprinter.MP_B20(printerInterface);
+                        mPrinter = new MP_B20(printerInterface);
                         break;
                     default:
                         string message2 = "Invalid printer model: " + printerModel;

@@ -161,7 +161,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
 			
             // The hash is computed once here, which holds because the fields never change after
             // construction.
-            hashCode = calHash();
+            hashCode = calculateHash();
         }
 
         public override string ToString()
@@ -227,7 +227,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// Multiply-by-31 hash over the address and each flag; clientAddress must not be null or
         /// this throws in the constructor.
         /// </summary>
-        private int calHash()
+        private int calculateHash()
         {
             int result = this.clientAddress.GetHashCode();
             result = 31 * result + (errVoltage ? 1 : 0);

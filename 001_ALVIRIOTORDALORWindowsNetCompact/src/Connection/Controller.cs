@@ -74,7 +74,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         /// プリンターの製品モデル名取得
         /// </summary>
         /// <returns>プリンターの製品モデル名</returns>
-        ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.PrinterModel getPrinterModel();
+        PrinterModel getPrinterModel();
 
         /// <summary>
         /// 接続先のアドレスを取得する

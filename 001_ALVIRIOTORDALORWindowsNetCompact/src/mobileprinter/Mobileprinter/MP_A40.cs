@@ -1,3 +1,5 @@
+using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter;
+
 namespace mobileprinter.Mobileprinter{
     // ------------------------------------
     /// <summary>
@@ -11,7 +13,7 @@ namespace mobileprinter.Mobileprinter{
         //   parameter
         //      PrinterInterface   portType
         //
-        public MP_A40(ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter.PrinterInterface portType): base()
+        public MP_A40(PrinterInterface portType): base()
 
         {
             // Every capability value below is fixed per model; callers read these fields rather
