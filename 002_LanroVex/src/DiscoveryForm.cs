@@ -23,7 +23,7 @@ namespace LanroVex
         public DiscoveryCanceledHandler discoveredCanceledHandler;
 
 
-        private MPSample Mainform = null;
+        private MPSample mainForm = null;
 
         private PrinterDiscovery discoverer = null;
 
@@ -49,9 +49,9 @@ namespace LanroVex
         private System.Windows.Forms.Label lblMessage;
         private System.Windows.Forms.Button button_Discover;
 
-        public DiscoveryForm(MPSample f)
+        public DiscoveryForm(MPSample mainForm)
         {
-            Mainform = f;
+            this.mainForm = mainForm;
             InitializeComponent();
             
 			discoverer = new PrinterDiscovery();
@@ -68,9 +68,9 @@ namespace LanroVex
 
             // Read once here; a later change of interface on the main form does not affect this
             // dialog.
-            currentInterface = Mainform.GetCurrentInterface();
+            currentInterface = mainForm.GetCurrentInterface();
             // Discovery starts as soon as the dialog is built, before it is shown.
-            disDiscoverPrinter();
+            discoverPrinter();
         }
 
         ~DiscoveryForm()
@@ -90,7 +90,7 @@ namespace LanroVex
                 }
                 // Valid only while the list box rows match discoveredPrinterList one to one, which
                 // holds only when the list was filled for LAN or Bluetooth.
-                DiscoveredPrinter dp = (DiscoveredPrinter)discoveredPrinterList[this.lsbDevices.SelectedIndex];
+                DiscoveredPrinter dp = discoveredPrinterList[this.lsbDevices.SelectedIndex];
                 if (currentInterface == PrinterInterface.PRN_IF_TCP)
                 {
                     return dp.GetIpAddress();
@@ -106,10 +106,10 @@ namespace LanroVex
 
         private void button_Discover_Click(object sender, EventArgs e)
         {
-            disDiscoverPrinter();
+            discoverPrinter();
         }
 
-        private void disDiscoverPrinter()
+        private void discoverPrinter()
         {
             this.button_Discover.Enabled = false;
             this.button_Cancel.Enabled = true;
@@ -215,7 +215,7 @@ namespace LanroVex
         /// Runs on the UI thread via DiscoveryFinished; the list is replaced by the library's found
         /// list, so Clear only empties the old one.
         /// </summary>
-        public void CreatDiscoveredPrinterList()
+        public void CreateDiscoveredPrinterList()
         {
             this.lblMessage.Text = "Discovered printers list.";
             this.lblMessage.Refresh();
@@ -258,7 +258,7 @@ namespace LanroVex
             this.button_Cancel.Enabled = false;
             try
             {
-                CreatDiscoveredPrinterList();
+                CreateDiscoveredPrinterList();
                 // Skipped if building the list throws, leaving bDiscovering true so a later close
                 // tries to cancel.
                 this.bDiscovering = false;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter;
-using MPPrint = ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobilePrinter;
 
 namespace LanroVex
 {
@@ -9,7 +8,7 @@ namespace LanroVex
     /// Receives the library's discovery callbacks, which may come from a worker thread, and
     /// forwards them to the form's UI thread.
     /// </summary>
-    public class PrinterDiscoveryHandler : MPPrint.DiscoveryHandler
+    public class PrinterDiscoveryHandler : DiscoveryHandler
     {
         DiscoveryForm discoveryForm = null;
         public PrinterDiscoveryHandler(DiscoveryForm d)
