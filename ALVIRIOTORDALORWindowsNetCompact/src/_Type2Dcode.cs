@@ -30,13 +30,13 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
                 break;
 
             case Type2Dcode.TYPE_2DCODE_PDF417:
-                generateCmd =  new GenerateCmd(generateCmd_PDF47);
+                generateCmd =  new GenerateCmd(generateCmd_PDF417);
                 dataSizeMin = -1;
                 dataSizeMax = -1;
                 break;
 
             case Type2Dcode.TYPE_2DCODE_DATA_MATRIX:
-                generateCmd =  new GenerateCmd(generateCmd_DAMAT);
+                generateCmd =  new GenerateCmd(generateCmd_DATA_MATRIX);
                 dataSizeMin = -1;
                 dataSizeMax = -1;
                 break;
@@ -130,7 +130,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         return getBytes(cmd);
 	}
 
-	public byte[] generateCmd_PDF47(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
+	public byte[] generateCmd_PDF417(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
         List<byte>  cmd = new List<byte>();
 
         // This runs before getModuleSize, so DEFAULT must compare at or below 8 to reach its
@@ -200,7 +200,7 @@ namespace ALVIRIO.TORDALOR.Windows.NetCompactFramework.PrintClassLibrary.MobileP
         return getBytes(cmd);
 	}
 
-	public  byte[] generateCmd_DAMAT(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
+	public  byte[] generateCmd_DATA_MATRIX(byte[] data, Mode2Dcode mode2Dcode, ModuleSize2Dcode moduleSize, int moduleHeight, int col, int row, ErrorCorrect2Dcode errCorrect, mobileprinter.Mobileprinter.PrinterBase  mPrinter) {
         List<byte> cmd = new List<byte>();
 
         // Rows and columns come from _Mode2Dcode for this mode, so the row and col arguments are
