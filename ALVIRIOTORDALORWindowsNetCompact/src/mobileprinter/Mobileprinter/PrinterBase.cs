@@ -320,7 +320,6 @@ namespace mobileprinter.Mobileprinter
         /// printer object has its own copy.
         /// </summary>
         private byte[] REAL_TIME_COMMAND = new byte[] { (byte)ALVIRIO_CMD.GS, 40, 68, 3, 0, 20, 1, 1 };
-        private const int INDEX_COMMAND_SETTING = 12;
         public byte CLOSE_RESPONSE_CMD = 0x8A;
         public int CLOSE_RESPONSE_TIMEOUT = 3000;
         private byte[] RESPONSE_FUNCTION_SETTING = new byte[] { (byte)ALVIRIO_CMD.DC2, 108, 0 };
